@@ -1,0 +1,10 @@
+namespace GameEntities
+{
+	/// <summary>
+	/// Defines a <see cref="HOKranVertolet"/> entity type.
+	/// </summary>
+	public class HOKranVertoletType : HOCollectedType
+	{
+
+	}
+}
