@@ -262,7 +262,7 @@ namespace GameEntities
 				if( attackTarget != null && attackTarget.IsSetDeleted )
 					attackTarget = null;
 
-				if( GameEntities.RemoteAccess.GetActivity( parent.ControlledObject ) > GameEntities.RemoteAccess.Activity.Passive )
+				if( GameEntities.RemoteAccess.GetActivity( parent.ControlledObject ) > GameEntities.RemoteAccess.Activity.Inactive )
 				{
 					Vec3 fireTargetPosition = new Vec3( float.NaN, float.NaN, float.NaN );
 					MapObject target = null;
@@ -354,7 +354,7 @@ namespace GameEntities
 			{
 				//throttle first
 				if( MoveAI.EnterThrottleableSection( parent ) &&
-					GameEntities.RemoteAccess.GetActivity( parent.ControlledObject ) > GameEntities.RemoteAccess.Activity.Passive )
+					GameEntities.RemoteAccess.GetActivity( parent.ControlledObject ) > GameEntities.RemoteAccess.Activity.Inactive )
 				{
 					//Every sim tick we try to get new target to fight with.
 					attackTarget = null;

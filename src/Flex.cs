@@ -270,11 +270,12 @@ namespace GameEntities
 		}
 
 		/// <summary>
-		/// Also decrements the shared count; the tick can call this on two consecutive checks in
-		/// one frame and on every following tick, so count can fall more than once per creature.
+		/// Also decrements the shared count, once per creature.
 		/// </summary>
 		public override void SetDead()
 		{
+			if( IsSetDeleted )
+				return;
 			base.SetDead();
 			count--;
 		}
@@ -661,10 +662,9 @@ namespace GameEntities
 						{
 							child.TransferGenes( this, partner ); //transfer genes...
 							child.AddHistoryString( Name + " and " + partner.Name + " born child " + child.Name );
+							GameMap.Instance.AddScreenMessage( Name + " and " + partner.Name + " born child " + child.Name );
 						}
 
-						// child is not null-checked here, so a failed spawn throws on child.Name.
-						GameMap.Instance.AddScreenMessage( Name + " and " + partner.Name + " born child " + child.Name );
 						AddHistoryString( "sex with " + partner.Name );
 
 						buzy = false;

@@ -459,8 +459,9 @@ namespace GameEntities
                 // The start time is random in the range 0 to 10, so objects that share an
                 // animation do not move in step.
                 this.SetAnimation(this.currentAnimation, true, World.Instance.Random.NextFloat() * 10);
-                AddTimer();
             }
+            // Animation, path movement, fall restore and tick functors all run from OnTick.
+            AddTimer();
         }
 
         #region Events
@@ -1287,11 +1288,10 @@ namespace GameEntities
                 if (!_tickFunctors[idx](this, TickDelta))
                     toRemoveIdxs.Add(idx);
             }
-            // Removal indexes were collected in descending order, so they are removed back to
-            // front here; each RemoveAt then leaves the indexes still to be removed unchanged.
-            idx = toRemoveIdxs.Count;
-            while (idx-- > 0)
-                _tickFunctors.RemoveAt(toRemoveIdxs[idx]);
+            // Removal indexes were collected in descending order and are removed in that order;
+            // each RemoveAt then leaves the indexes still to be removed unchanged.
+            foreach (int removeIdx in toRemoveIdxs)
+                _tickFunctors.RemoveAt(removeIdx);
 
             //Animations
             if (_noAnimation)
@@ -1313,6 +1313,7 @@ namespace GameEntities
                 if (animationEnded)
                 {
                     animFinished();
+                    this.currentAnimationState.Clear();
                 }
 
                 animTime += TickDelta;

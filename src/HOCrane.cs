@@ -15,13 +15,6 @@ using Engine.Utils;
 namespace GameEntities
 {
 	/// <summary>
-	/// Defines a type of the <see cref="HOCrane"/> entity.
-	/// </summary>
-	public class HOCraneType : HOCollectedType
-	{
-	}
-
-	/// <summary>
 	/// Defines an instance of the HOCrane entity.
 	/// </summary>
 	public class HOCrane : HOCollected
@@ -166,6 +159,7 @@ namespace GameEntities
 		protected override void OnPostCreate(bool loaded)
 		{
 			base.OnPostCreate(loaded);
+			Tick += delegate { Update(TickDelta); };
 			InitMagnetedObject();
 		}
 
@@ -388,7 +382,7 @@ namespace GameEntities
 							// Target point: the body sits directly under the magnet with their
 							// bounds touching. The offset from the body's bounds centre to its
 							// origin is applied so that Position lands there.
-							Vec3 mDir = _magnitMesh.Body.GetGlobalBounds().GetCenter() - new Vec3(0, 0, (_magnitMesh.Body.GetGlobalBounds().GetSize().Z + _magnetedBody.GetGlobalBounds().GetSize().Z) * 0.5f + (_magnetedBody.GetGlobalBounds().GetCenter() - _magnetedBody.Position));
+							Vec3 mDir = _magnitMesh.Body.GetGlobalBounds().GetCenter() - (new Vec3(0, 0, (_magnitMesh.Body.GetGlobalBounds().GetSize().Z + _magnetedBody.GetGlobalBounds().GetSize().Z) * 0.5f) + (_magnetedBody.GetGlobalBounds().GetCenter() - _magnetedBody.Position));
 							_magnetDirection = mDir - _magnetStartPoint;
 							// _magnetDistance runs from 1 down to 0 as interpolation progress. It
 							// is not a length.
@@ -454,7 +448,7 @@ namespace GameEntities
                                             _magnetedBody = b;
 
 											_magnetStartPoint = _magnetedBody.Position;
-											Vec3 mDir = _magnitMesh.Body.GetGlobalBounds().GetCenter() - new Vec3(0, 0, (_magnitMesh.Body.GetGlobalBounds().GetSize().Z + _magnetedBody.GetGlobalBounds().GetSize().Z) * 0.5f + (_magnetedBody.GetGlobalBounds().GetCenter() - _magnetedBody.Position));
+											Vec3 mDir = _magnitMesh.Body.GetGlobalBounds().GetCenter() - (new Vec3(0, 0, (_magnitMesh.Body.GetGlobalBounds().GetSize().Z + _magnetedBody.GetGlobalBounds().GetSize().Z) * 0.5f) + (_magnetedBody.GetGlobalBounds().GetCenter() - _magnetedBody.Position));
 											_magnetDirection = mDir - _magnetStartPoint;
 											_magnetDistance = 1f;
 											ret = true;

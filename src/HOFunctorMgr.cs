@@ -67,6 +67,7 @@ namespace GameEntities
 
         private HOFunctorMgr()
         {
+            Engine.EngineApp.Instance.Tick += ProcessFunctors;
         }
 
         public static HOFunctorMgr Instance

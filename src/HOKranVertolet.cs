@@ -462,6 +462,7 @@ namespace GameEntities
 
         protected override void OnTick()
         {
+            base.OnTick();
             if (_state == KranVertoletState.Activating || _state == KranVertoletState.Deactivating)
             {
                 _activateTimeCurr += Entity.TickDelta;
@@ -932,9 +933,8 @@ namespace GameEntities
                 // of snapping it back. It is cleared only after the last item.
                 _notRestorePos = true;
                 // keys[Status - 1 + level] picks the current step's item. At Status 3, level 0 to
-                // 2 walks the three diamonds. Items already disabled are skipped by raising level.
-                // The index stays in range because the loop breaks at level 3, and Status is at
-                // most 3.
+                // 2 walks the three diamonds. Items already disabled are skipped by raising level
+                // and are taken off cnt too, so the recursion never indexes past the last diamond.
                 while (_targetObjects.TryGetValue(keys[Status - 1 + level], out trgObj))
                 {
                     if (trgObj.HOCollected.Enabled)
@@ -960,6 +960,7 @@ namespace GameEntities
                         }
                         break;
                     }
+                    --cnt;
                     if (++level >= 3)
                     {
                         break;

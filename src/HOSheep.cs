@@ -172,7 +172,7 @@ namespace GameEntities
 				katapulta.Register( sheepAttached, false );
 				// The aim is read from the attachment's rotation before the attachment is dropped;
 				// it sets the launch direction.
-				direction = sheepAttached.RotationOffset;
+				this.direction = sheepAttached.RotationOffset;
 				sheepAttached = null;
 
 				katapulta.Enabled = false;

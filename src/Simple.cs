@@ -42,6 +42,12 @@ namespace GameEntities
 			get { return _type; }
 		}
 
+		protected override void OnPostCreate(bool loaded)
+		{
+			base.OnPostCreate(loaded);
+			AddTimer();
+		}
+
 		/// <summary>
 		/// Called when attach to a attached.
 		/// </summary>

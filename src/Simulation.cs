@@ -50,8 +50,7 @@ namespace GameEntities
 				//update timing
 
 				if( Entities.Instance != null && EntitySystemWorld.Instance.Simulation &&
-					!float.IsNaN( customEntitiesSimulationTimePrevTime ) &&
-					Entities.Instance.TickTime != customEntitiesSimulationTimePrevTime )
+					!float.IsNaN( customEntitiesSimulationTimePrevTime ) )
 				{
 					// Adds the time that elapsed while the simulation was paused to the baseline,
 					// so the returned value skips paused time. Example: paused at 10.0, resumed at
@@ -118,6 +117,7 @@ namespace GameEntities
 				{
 					pauseDisable = 0;
 					EntitySystemWorld.Instance.Simulation = true;
+					currentTickTime = TickTime;
 
 					EngineApp.Instance.DefaultSoundChannelGroup.Pause = false;
 				}

@@ -134,6 +134,7 @@ namespace GameEntities
             base.OnPostCreate(loaded);
 
             ObjectIn += StartFightRegion_ObjectIn;
+            AddTimer();
         }
 
         protected override void OnPreloadResources()
@@ -185,7 +186,7 @@ namespace GameEntities
                 // Resume music starts even when no blocker name is set or the named object is not
                 // found.
                 EngineConsole.Instance.Print("Starting resume music " + _musicToResume);
-                GameMusicManager.Instance.MusicPlay(this._musicToResume, true);
+                GameMusic.MusicPlay(this._musicToResume, true);
                 this._finalLock = true;
 
                 }
@@ -231,7 +232,7 @@ namespace GameEntities
                 }
 
                 EngineConsole.Instance.Print("Starting fight music " + _musicToPlay);
-                GameMusicManager.Instance.MusicPlay(_musicToPlay, true);
+                GameMusic.MusicPlay(_musicToPlay, true);
             }
         }
     }

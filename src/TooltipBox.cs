@@ -149,6 +149,7 @@ namespace GameEntities
 
         void UpdateTooltip()
         {
+            tooltipTypes = EntityTypes.Instance.Types.OfType<TooltipType>().ToList();
             foreach (TooltipType tooltipType in tooltipTypes)
             {
                 foreach (TooltipType.TooltipWindowCollectionItem windowItem in tooltipType.Windows)

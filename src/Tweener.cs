@@ -201,15 +201,13 @@ namespace GameEntities
             // The delay counts ticks, not seconds; while it is running no property is written.
             if (_delay == 0)
             {
+                // The counter goes 1 to duration during animation, so the last step sets dest.
+                _counter++;
+
                 for (int i = 0, l = _tweenData.Length; i < l; i++)
                 {
                     _tweenData[i].SetProperty(Tween(_tweenData[i].Start, _tweenData[i].Dest));
                 }
-
-                // The counter goes 0 to duration-1 during animation, so the eased value reaches
-                // dest only if the curve hits it before t equals d; for example Linear with
-                // duration 10 stops at 90% of the change.
-                _counter++;
             }
             else
             {

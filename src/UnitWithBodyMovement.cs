@@ -313,7 +313,7 @@ namespace GameEntities
 			}
 		}
 
-		public class BuildingModule : UnitBodyMovementModule
+		public partial class BuildingModule : UnitBodyMovementModule
 		{
 			UnitWithBodyMovementType.UnitBodyMovementModuleType type;
 

@@ -88,7 +88,7 @@ namespace GameEntities
 
             //add weapon slot
             ArmedUnit.WeaponSlot slot = new ArmedUnit.WeaponSlot();
-            slot.Type = (WeaponType)Type.WeaponType;
+            slot.EntityType = (WeaponType)Type.WeaponType;
             armedUnit.Weapons.Add( slot );
 
             armedUnit.TakeWeapon( Type.WeaponType );

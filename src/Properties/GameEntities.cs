@@ -16,6 +16,7 @@ using Engine.Renderer;
 using Engine.SoundSystem;
 using Engine.UISystem;
 using GameCommon;
+using Region = Engine.MapSystem.Region;
 
 namespace GameEntities.Properties
 {

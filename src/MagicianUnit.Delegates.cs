@@ -1,0 +1,7 @@
+namespace GameEntities
+{
+	public partial class MagicianUnit
+	{
+		public delegate void BreakSpellDelegate();
+	}
+}

@@ -1,0 +1,4 @@
+namespace GameEntities
+{
+	public delegate double TickTimeProviderDelegate();
+}

@@ -1,0 +1,109 @@
+using System.Linq;
+using Engine.EntitySystem;
+using Engine.MapSystem;
+using Engine.MathEx;
+using Xunit;
+
+namespace GameEntities.Tests
+{
+	public class ArmedTests
+	{
+		static ArmedUnit Unit( string type, string ai, string faction, float x )
+		{
+			ArmedUnit unit = (ArmedUnit)Entities.Instance.Create( type, Map.Instance );
+			unit.Position = new Vec3( x, 0, 0 );
+			unit.PostCreate();
+			AI intellect = (AI)TestWorld.Create( ai, null );
+			intellect.Faction = (FactionType)EntityTypes.Instance.GetByName( faction );
+			intellect.ControlledObject = unit;
+			return unit;
+		}
+
+		static Bullet[] Bullets()
+		{
+			return Map.Instance.Children.OfType<Bullet>().ToArray();
+		}
+
+		[Fact]
+		public void AttackAIFiresAtEnemyInView()
+		{
+			TestWorld.Start( withMap: true );
+			Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
+			Unit( "Trooper", "AI", "GoodFaction", -5 );
+			Unit( "Trooper", "AI", "BadFaction", 10 );
+			Entities.Instance.Tick( 0.5f );
+			Bullet bullet = Bullets().Single();
+			Assert.True( bullet.Position.X > 0 && bullet.Position.X < 10 && bullet.Rotation.GetForward().X > 0.99f );
+		}
+
+		[Fact]
+		public void AttackAIPrefersPropertyIDMultiplier()
+		{
+			TestWorld.Start( withMap: true );
+			Unit( "Trooper", "Hunter", "GoodFaction", 0 );
+			Unit( "Trooper", "AI", "BadFaction", -5 );
+			Unit( "HeavyTrooper", "AI", "BadFaction", 15 );
+			Entities.Instance.Tick( 0.2f );
+			Assert.True( Bullets().Single().Rotation.GetForward().X > 0.99f );
+		}
+
+		[Fact]
+		public void InactiveUnitDoesNotAttack()
+		{
+			TestWorld.Start( withMap: true );
+			RemoteAccess.DeliverActivityDelegate inactive = delegate( object o, ref RemoteAccess.Activity result ) { result = RemoteAccess.Activity.Inactive; };
+			RemoteAccess.DeliverActivity += inactive;
+			Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
+			Unit( "Trooper", "AI", "BadFaction", 10 );
+			Entities.Instance.Tick( 0.5f );
+			RemoteAccess.DeliverActivity -= inactive;
+			Assert.Empty( Bullets() );
+		}
+
+		[Fact]
+		public void AttackOrderAttacksItsTargetAndAimsAhead()
+		{
+			TestWorld.Start( withMap: true );
+			ArmedUnit attacker = Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
+			Unit( "Trooper", "AI", "BadFaction", -5 );
+			ArmedUnit target = Unit( "Trooper", "MoveAI", "BadFaction", 10 );
+			( (AttackAI)attacker.Intellect ).Order = new AttackAI.AttackOrder( target );
+			( (MoveAI)target.Intellect ).Order = new MoveAI.MoveOrder( new Vec3( 10, 100, 0 ) );
+			Entities.Instance.Tick( 1.1f );
+			Bullet bullet = Bullets().OrderBy( b => b.CreateTime ).Last();
+			Vec3 direct = ( target.Position - attacker.Position ).GetNormalize();
+			Assert.True( bullet.Rotation.GetForward().Y > direct.Y + 0.05f );
+		}
+
+		[Fact]
+		public void MoveAIMovesToOrderPointAndReportsAccomplished()
+		{
+			TestWorld.Start( withMap: true );
+			ArmedUnit unit = Unit( "Trooper", "MoveAI", "GoodFaction", 0 );
+			MoveAI ai = (MoveAI)unit.Intellect;
+			OrderableAI.GeneralOrder.ResultValue result = OrderableAI.GeneralOrder.ResultValue.Aborted;
+			ai.OrderChange += ( old, oldResult, order, u, a ) => result = oldResult;
+			ai.Order = new MoveAI.MoveOrder( new Vec3( 1, 0, 0 ) );
+			Entities.Instance.Tick( 0.3f );
+			Assert.True( unit.Position.X > 0.5f && unit.Position.X < 0.7f );
+			Entities.Instance.Tick( 0.3f );
+			Assert.Equal( new Vec3( 1, 0, 0 ), unit.Position );
+			Assert.Equal( OrderableAI.GeneralOrder.ResultValue.Accomplished, result );
+		}
+
+		[Fact]
+		public void UseWeaponInfluenceLendsWeaponForItsTime()
+		{
+			TestWorld.Start( withMap: true );
+			ArmedUnit unit = Unit( "Trooper", "AI", "GoodFaction", 0 );
+			Influence.Add( (InfluenceType)EntityTypes.Instance.GetByName( "UseLauncher" ), unit, 1, null );
+			Assert.Equal( "Launcher", unit.ActiveWeapon.Type.Name );
+			Assert.True( unit.WeaponTryFire( false, null ) );
+			Entities.Instance.Tick( 0.1f );
+			Assert.False( unit.WeaponTryFire( false, null ) );
+			Entities.Instance.Tick( 1 );
+			Assert.Equal( "Rifle", unit.ActiveWeapon.Type.Name );
+			Assert.Single( unit.Weapons );
+		}
+	}
+}

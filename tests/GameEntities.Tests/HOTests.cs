@@ -1,0 +1,192 @@
+using System.Linq;
+using System.Reflection;
+using Engine.EntitySystem;
+using Engine.MapSystem;
+using Engine.MathEx;
+using Engine.SoundSystem;
+using Engine.Utils;
+using Xunit;
+
+namespace GameEntities.Tests
+{
+	public class HOTests
+	{
+		public class Tweened
+		{
+			public float Value { get; set; }
+		}
+
+		static HOCollected Create( string type = "HOCollected" )
+		{
+			TestWorld.Start( withMap: true );
+			return (HOCollected)TestWorld.Create( type, null );
+		}
+
+		[Fact]
+		public void ClickPlaysSoundHidesHelpAndRaisesClick()
+		{
+			HOCollected item = Create();
+			item.Help = (HOHelp)TestWorld.Create( "HOHelp", null );
+			Dynamic clicked = null;
+			item.Click += e => clicked = e;
+			item.OnClick();
+			Assert.Equal( "HO/Sounds/main_item_right_click.ogg", SoundWorld.Instance.LastSoundPlayed );
+			Assert.Same( item, clicked );
+			Entities.Instance.Tick( Entity.TickDelta );
+			Assert.True( item.Help.IsDestroyed );
+		}
+
+		[Fact]
+		public void HelpBlinksItsBillboards()
+		{
+			HOHelp help = (HOHelp)Create( "HOHelp" );
+			Entities.Instance.Tick( .5f );
+			var billboard = (MapObjectAttachedBillboard)help.AttachedObjects[ 0 ];
+			Assert.Equal( (float)System.Math.Sin( .5 ), billboard.Color.Alpha, 2 );
+		}
+
+		[Fact]
+		public void MovesAlongCurveAndReportsTrackFinishedOnce()
+		{
+			HOCollected item = Create();
+			var curve = (MapCurve)TestWorld.Create( "MapCurve", null );
+			var point = (MapCurvePoint)TestWorld.Create( "MapCurvePoint", null );
+			point.Position = new Vec3( 3, 0, 0 );
+			point.Curve = curve;
+			item.MapCurve = curve;
+			item.MoveOnPath = MoveTypes.OneTime;
+			int finished = 0;
+			item.TrackFinished += e => finished++;
+			Entities.Instance.Tick( .5f );
+			Assert.Equal( 1.5f, item.Position.X, 1 );
+			Entities.Instance.Tick( 1 );
+			Assert.Equal( new Vec3( 3, 0, 0 ), item.Position );
+			Assert.Equal( 1, finished );
+		}
+
+		[Fact]
+		public void CurveSpeedRetimesPointsByLength()
+		{
+			HOCollected item = Create();
+			var curve = (MapCurve)TestWorld.Create( "MapCurve", null );
+			var point = (MapCurvePoint)TestWorld.Create( "MapCurvePoint", null );
+			point.Position = new Vec3( 6, 0, 0 );
+			point.Curve = curve;
+			item.MapCurve = curve;
+			item.СurveSpeed = 2;
+			item.CalculateCurveLenghtByTime();
+			Assert.Equal( 3, point.Time, 2 );
+		}
+
+		[Fact]
+		public void FallBelowLimitRestoresSavedTransform()
+		{
+			HOCollected item = Create();
+			item.Position = new Vec3( 1, 2, 3 );
+			item.RestorePosition = RestorePosition.OnlyZ;
+			item.Position = new Vec3( 5, 5, -30 );
+			Assert.Equal( new Vec3( 5, 5, 3 ), item.Position );
+			item.RestorePosition = RestorePosition.Full;
+			var body = ( (MapObjectAttachedMesh)item.AttachedObjects[ 0 ] ).Body;
+			body.Static = false;
+			item.Position = new Vec3( 0, 0, -21 );
+			Assert.Equal( new Vec3( 5, 5, 3 ), item.Position );
+			Assert.True( body.Static );
+		}
+
+		[Fact]
+		public void FinishedTickFunctorsAreDropped()
+		{
+			HOCollected item = Create();
+			int kept = 0, done = 0;
+			item.AddTickFunctor( ( o, d ) => { done++; return false; } );
+			item.AddTickFunctor( ( o, d ) => { kept++; return true; } );
+			item.AddTickFunctor( ( o, d ) => { done++; return false; } );
+			Entities.Instance.Tick( 2 * Entity.TickDelta );
+			Assert.Equal( 2, kept );
+			Assert.Equal( 2, done );
+		}
+
+		[Fact]
+		public void AnimationFinishedIsRaisedOnce()
+		{
+			HOCollected item = Create();
+			Assert.True( item.SetAnimation( "Open", false ) );
+			int finished = 0;
+			item.AnimFinished += e => finished++;
+			Entities.Instance.Tick( 2 );
+			Assert.Equal( 1, finished );
+		}
+
+		[Fact]
+		public void TweenerReachesTargetCompletesAndStartsChained()
+		{
+			TestWorld.Start();
+			var target = new Tweened();
+			var second = new Tweened();
+			var chained = new Tweener( second, new TweenPairs { { "Value", 4 } }, Tweener.Linear, 2, 0 );
+			var tweener = new Tweener( target, new TweenPairs { { "Value", 10 } }, Tweener.EaseOutQuad, 5, 0, chained );
+			object completed = null;
+			tweener.OnComplete( r => completed = r, target );
+			Tweener.Add( tweener );
+			Entities.Instance.Tick( 5 * Entity.TickDelta );
+			Assert.Equal( 10, target.Value );
+			Assert.Same( target, completed );
+			Entities.Instance.Tick( 2 * Entity.TickDelta );
+			Assert.Equal( 4, second.Value );
+		}
+
+		[Fact]
+		public void PlaySoundWithDelayWaits()
+		{
+			HOCollected item = Create();
+			item.PlaySound( "late.ogg", .5f );
+			Entities.Instance.Tick( .4f );
+			Assert.DoesNotContain( "late.ogg", SoundWorld.Instance.PlayedSounds );
+			Entities.Instance.Tick( .2f );
+			Assert.Equal( "late.ogg", SoundWorld.Instance.LastSoundPlayed );
+		}
+
+		[Fact]
+		public void ExploseDiesAfterItsAnimation()
+		{
+			TestWorld.Start( withMap: true );
+			var explose = (HOExplose)TestWorld.Create( "HOExplose", null );
+			Entities.Instance.Tick( .4f );
+			Assert.False( explose.IsDestroyed );
+			Entities.Instance.Tick( .3f );
+			Assert.True( explose.IsDestroyed );
+			Assert.False( explose.Visible );
+		}
+
+		[Fact]
+		public void BrokenSawGearTurnsToNextFullTurnThenIsFixed()
+		{
+			HOCollected saw = Create( "HOSawGear" );
+			saw.Status = (int)HealthStatuses.Broken;
+			saw.OnClick();
+			Entities.Instance.Tick( .3f );
+			Assert.Equal( (int)HealthStatuses.Broken, saw.Status );
+			Entities.Instance.Tick( .2f );
+			Assert.Equal( (int)HealthStatuses.Fixed, saw.Status );
+		}
+
+		[Fact]
+		public void SaveAndLoadKeepAttachedPartsVisibility()
+		{
+			HOCollected item = Create();
+			item.AttachedObjects[ 0 ].Visible = false;
+			var block = new TextBlock();
+			Invoke( item, "OnSave", block );
+			HOCollected loaded = (HOCollected)Entities.Instance.Create( "HOCollected", Map.Instance );
+			Invoke( loaded, "OnLoad", block );
+			loaded.PostCreate( true );
+			Assert.False( loaded.AttachedObjects.Single( a => a.Alias == "Body" ).Visible );
+		}
+
+		static void Invoke( object target, string method, params object[] args )
+		{
+			typeof( Entity ).GetMethod( method, BindingFlags.Instance | BindingFlags.NonPublic ).Invoke( target, args );
+		}
+	}
+}

@@ -1,0 +1,144 @@
+using System.Linq;
+using Engine.EntitySystem;
+using Engine.MapSystem;
+using Engine.MathEx;
+using Xunit;
+
+namespace GameEntities.Tests
+{
+	public class SpellTests
+	{
+		const MapObjectExtended.ConditionValue Stunned = MapObjectExtended.ConditionValue.Stunned;
+		const MapObjectExtended.ConditionValue Invulnerable = MapObjectExtended.ConditionValue.Invulnerable;
+
+		static T Create<T>( string type, string ai, string faction, float x ) where T : Unit
+		{
+			T unit = (T)Entities.Instance.Create( type, Map.Instance );
+			unit.Position = new Vec3( x, 0, 0 );
+			unit.PostCreate();
+			if( ai != null )
+			{
+				AI intellect = (AI)TestWorld.Create( ai, null );
+				intellect.Faction = (FactionType)EntityTypes.Instance.GetByName( faction );
+				intellect.ControlledObject = unit;
+			}
+			return unit;
+		}
+
+		static InfluenceType Influence( string name )
+		{
+			return (InfluenceType)EntityTypes.Instance.GetByName( name );
+		}
+
+		[Fact]
+		public void SpellAddInfluenceCostsStunsAndRecovers()
+		{
+			TestWorld.Start( withMap: true );
+			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Unit target = Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			Spell spell = magician.Spells[ 0 ];
+			spell.SetTarget( target );
+			Assert.True( spell.Perform() );
+			Assert.Equal( 70, magician.Life );
+			Assert.True( magician.IsConditionsAllSet( Stunned ) );
+			Entities.Instance.Tick( 1.1f );
+			Assert.False( magician.IsConditionsAllSet( Stunned ) );
+			Assert.True( target.IsConditionsAllSet( Invulnerable ) );
+			Assert.False( spell.Perform() );
+			Entities.Instance.Tick( 5 );
+			magician.Life = 20;
+			Assert.False( spell.Perform() );
+			magician.Life = 40;
+			Assert.True( spell.Perform() );
+		}
+
+		[Fact]
+		public void SpellOnTargetActsOnEnemiesOnly()
+		{
+			TestWorld.Start( withMap: true );
+			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Unit target = Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			var descriptor = new ContextSensitiveActionDescriptor { MapObject = target };
+			magician.Spells[ 0 ].FillContextSensitiveActionDescriptor( ref descriptor, ContextSensitiveActionDescriptor.ContextIDValue.OwnFaction );
+			Assert.Null( descriptor.ActionOnMapObject );
+			magician.Spells[ 0 ].FillContextSensitiveActionDescriptor( ref descriptor, ContextSensitiveActionDescriptor.ContextIDValue.EnemyFaction );
+			Assert.True( descriptor.ActionOnMapObject( target ) );
+			Assert.Equal( 70, magician.Life );
+		}
+
+		[Fact]
+		public void SpellSpawnSummonsToRallyAndPaysBack()
+		{
+			TestWorld.Start( withMap: true );
+			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			MapObject rally = (MapObject)TestWorld.Create( "RallyPoint", null );
+			rally.Position = new Vec3( 3, 10, 0 );
+			Spell spell = magician.Spells[ 1 ];
+			Assert.True( spell.Perform() );
+			Entities.Instance.Tick( 1 );
+			Unit minion = magician.SpawnedUnits.Single();
+			Assert.Equal( "GoodFaction", minion.Faction.Name );
+			Assert.True( minion.Position.X == 3 && minion.Position.Y > 0.5f );
+			Assert.False( spell.Perform() );
+			Assert.Equal( 80, magician.Life );
+			Entities.Instance.Tick( 3 );
+			Assert.True( minion.IsDestroyed );
+			Assert.Equal( 96, magician.Life );
+		}
+
+		[Fact]
+		public void BreakSpellAbortsCasting()
+		{
+			TestWorld.Start( withMap: true );
+			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Unit target = Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			magician.Spells[ 0 ].SetTarget( target );
+			magician.Spells[ 0 ].Perform();
+			Entities.Instance.Tick( 0.2f );
+			Assert.False( magician.ActiveWeapon.Visible );
+			magician.DoBreakSpell();
+			Entities.Instance.Tick( 2.5f );
+			Assert.False( magician.IsConditionsAllSet( Stunned ) );
+			Assert.False( target.IsConditionsAllSet( Invulnerable ) );
+			Assert.True( magician.ActiveWeapon.Visible );
+		}
+
+		[Fact]
+		public void StunHoldsAttackerAndNeedsAI()
+		{
+			TestWorld.Start( withMap: true );
+			ArmedUnit attacker = Create<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 );
+			Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			Assert.True( GameEntities.Influence.Add( Spell.StunInfluence, attacker, 1, null ) != null );
+			Entities.Instance.Tick( 0.5f );
+			Assert.Empty( Map.Instance.Children.OfType<Bullet>() );
+			Unit free = Create<Unit>( "Trooper", null, null, 9 );
+			Assert.True( GameEntities.Influence.Add( Spell.StunInfluence, free, 1, null ).IsSetDeleted );
+		}
+
+		[Fact]
+		public void RegenerationAddsShareEachTick()
+		{
+			TestWorld.Start( withMap: true );
+			Unit unit = Create<Unit>( "Trooper", "AI", "GoodFaction", 0 );
+			unit.Life = 20;
+			GameEntities.Influence.Add( Influence( "Regeneration" ), unit, 1, null );
+			Entities.Instance.Tick( 0.5f );
+			Assert.InRange( unit.Life, 40, 50 );
+			Entities.Instance.Tick( 1 );
+			Assert.InRange( unit.Life, 69, 72 );
+		}
+
+		[Fact]
+		public void BlockedGroupIsRemovedAndRefused()
+		{
+			TestWorld.Start( withMap: true );
+			Unit unit = Create<Unit>( "Trooper", "AI", "GoodFaction", 0 );
+			GameEntities.Influence.Add( Influence( "Shield" ), unit, 10, null );
+			GameEntities.Influence.Add( Influence( "Ward" ), unit, 10, null );
+			Entities.Instance.Tick( 0.1f );
+			Assert.False( unit.IsConditionsAllSet( Invulnerable ) );
+			Assert.Null( GameEntities.Influence.Add( Influence( "Shield" ), unit, 10, null ) );
+		}
+	}
+}

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using Engine.EntitySystem;
+using Engine.MapSystem;
+using Engine.MathEx;
+using Engine.PhysicsSystem;
+using Engine.Renderer;
+using Xunit;
+
+namespace GameEntities.Tests
+{
+	public class UnitTests
+	{
+		static MoveAI Control( Unit unit, string faction )
+		{
+			MoveAI ai = (MoveAI)TestWorld.Create( "MoveAI", null );
+			ai.Faction = (FactionType)EntityTypes.Instance.GetByName( faction );
+			ai.ControlledObject = unit;
+			return ai;
+		}
+
+		static float Yaw( MapObject obj )
+		{
+			Vec3 forward = obj.Rotation.GetForward();
+			return (float)( Math.Atan2( forward.Y, forward.X ) * 180 / Math.PI );
+		}
+
+		[Fact]
+		public void ConditionsAreSetAndCleared()
+		{
+			TestWorld.Start( withMap: true );
+			MapObjectExtended obj = (MapObjectExtended)TestWorld.Create( "MapObjectExtended", null );
+			obj.SetConditions( MapObjectExtended.ConditionValue.Stunned, true );
+			Assert.False( obj.IsConditionsAllSet( MapObjectExtended.ConditionValue.Stunned | MapObjectExtended.ConditionValue.Invulnerable ) );
+			obj.SetConditions( MapObjectExtended.ConditionValue.Invulnerable, true );
+			obj.SetConditions( MapObjectExtended.ConditionValue.Stunned, false );
+			Assert.True( obj.IsConditionsAllSet( MapObjectExtended.ConditionValue.Invulnerable ) );
+			Assert.False( obj.IsConditionsAllSet( MapObjectExtended.ConditionValue.Stunned ) );
+		}
+
+		[Fact]
+		public void MouseSelectableTypeAddsFilterGroup()
+		{
+			TestWorld.Start( withMap: true );
+			( (MapObjectExtendedType)EntityTypes.Instance.GetByName( "MapObjectExtended" ) ).MouseSelectable = true;
+			MapObject obj = (MapObject)TestWorld.Create( "MapObjectExtended", null );
+			Assert.Equal( Map.FilterGroups.Group2, obj.FilterGroups & Map.FilterGroups.Group2 );
+		}
+
+		[Fact]
+		public void EmphasizedMarkerSpinsAndPulsesInFactionColour()
+		{
+			TestWorld.Start( withMap: true );
+			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
+			MoveAI ai = Control( unit, "GoodFaction" );
+			Marker.SetEmphasizedState( unit, true );
+			MapObjectAttachedMapObject marker = unit.AttachedObjects.OfType<MapObjectAttachedMapObject>().Single();
+			Entities.Instance.Tick( 0.2f );
+
+			Assert.True( marker.Visible );
+			Assert.InRange( marker.RotationOffset.ToAngles().Yaw, 3, 4 );
+			Assert.InRange( marker.ScaleOffset.X, 1.3f, 1.5f );
+			MeshObject.SubObject subObject = marker.MapObject.AttachedObjects.OfType<MapObjectAttachedMesh>().Single().MeshObject.SubObjects[ 0 ];
+			Assert.Equal( "GoodFaction_MarkerF", subObject.MaterialName );
+			Assert.Equal( new ColorValue( 0, 1, 0 ), ( (ShaderBaseMaterial)HighLevelMaterialManager.Instance.GetMaterialByName( "GoodFaction_MarkerF" ) ).DiffuseScale );
+
+			ai.Faction = (FactionType)EntityTypes.Instance.GetByName( "BadFaction" );
+			Assert.Equal( "BadFaction_MarkerF", subObject.MaterialName );
+		}
+
+		[Fact]
+		public void UserDataKeepsOneItemPerType()
+		{
+			TestWorld.Start();
+			Entity entity = World.Instance;
+			UserDataBlock.Set( entity, "first" );
+			UserDataBlock.Set( entity, 5 );
+			UserDataBlock.Set( entity, "second" );
+
+			string text;
+			Assert.True( UserDataBlock.Get( entity, out text ) );
+			Assert.Equal( "second", text );
+			ReadOnlyCollection<object> all;
+			Assert.True( UserDataBlock.Get<object>( entity, out all ) );
+			Assert.Equal( 2, all.Count );
+			Assert.True( UserDataBlock<int>.Remove( entity ) );
+			int number;
+			Assert.False( UserDataBlock.Get( entity, out number ) );
+		}
+
+		[Fact]
+		public void ForcedOrderIsReportedToUnitAndGlobalListeners()
+		{
+			TestWorld.Start( withMap: true );
+			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
+			MoveAI ai = Control( unit, "GoodFaction" );
+			MapObject target = (MapObject)TestWorld.Create( "MapObject", null );
+			List<string> seen = new List<string>();
+			ai.OrderChange += ( oldOrder, oldResult, order, u, a ) => seen.Add( oldResult + " " + order.GetType().Name + " " + ( u == unit ) );
+			OrderableAI.OrderChangeDelegate global = ( oldOrder, oldResult, order, u, a ) => seen.Add( "global " + ( a == ai ) );
+			OrderableAI.Global.OrderChange += global;
+			OrderableAI.ForceReceiver = ai;
+			OrderableAI.AggressiveMove = true;
+			try
+			{
+				AttackAI.AttackMapObject( target );
+			}
+			finally
+			{
+				OrderableAI.Global.OrderChange -= global;
+				OrderableAI.ForceReceiver = null;
+				OrderableAI.AggressiveMove = false;
+			}
+			Assert.Equal( new[] { "Aborted AggressiveMoveOrder True", "global True" }, seen );
+		}
+
+		[Fact]
+		public void CharacterModuleBuildsCapsuleAndTurnsAtYawSpeed()
+		{
+			TestWorld.Start( withMap: true );
+			UnitWithBodyMovement unit = (UnitWithBodyMovement)TestWorld.Create( "Soldier", null );
+			Assert.IsType<UnitWithBodyMovement.CharacterModule>( unit.BodyMovementModule );
+			Assert.Equal( Body.CharacterName, unit.MainBody.Name );
+			Assert.Equal( 1.0f, ( (CapsuleShape)unit.MainBody.Shapes.Single() ).Length, 3 );
+
+			Entities.Instance.Tick( 0.2f );
+			unit.SetTurnToPosition( new Vec3( 0, 10, 0 ) );
+			Entities.Instance.Tick( 0.5f );
+			Assert.InRange( Yaw( unit ), 45, 51 );
+			Entities.Instance.Tick( 1 );
+			Assert.Equal( 90, Yaw( unit ), 1 );
+		}
+
+		[Fact]
+		public void GroundRelativeVelocityIsTheMoveOfTheTick()
+		{
+			TestWorld.Start( withMap: true );
+			UnitWithBodyMovement unit = (UnitWithBodyMovement)TestWorld.Create( "Soldier", null );
+			Entities.Instance.Tick( Entity.TickDelta );
+			unit.Position = new Vec3( 0.1f, 0, 0 );
+			Entities.Instance.Tick( Entity.TickDelta );
+			Assert.Equal( 3, unit.GroundRelativeVelocity.X, 3 );
+		}
+
+		[Fact]
+		public void AircraftModuleRisesToFlyHeight()
+		{
+			TestWorld.Start( withMap: true );
+			UnitWithBodyMovement unit = (UnitWithBodyMovement)TestWorld.Create( "Flyer", null );
+			Assert.IsType<UnitWithBodyMovement.AircraftModule>( unit.BodyMovementModule );
+			Entities.Instance.Tick( Entity.TickDelta );
+			float first = unit.BodyMovementModule.GetGroundHeight( Vec2.Zero );
+			Entities.Instance.Tick( 2 );
+			Assert.Equal( 2.9f, unit.BodyMovementModule.GetGroundHeight( Vec2.Zero ) - first, 3 );
+		}
+	}
+}

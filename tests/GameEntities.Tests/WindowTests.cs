@@ -1,0 +1,131 @@
+using System.IO;
+using System.Linq;
+using Engine;
+using Engine.EntitySystem;
+using Engine.FileSystem;
+using Engine.MathEx;
+using Engine.SoundSystem;
+using Engine.UISystem;
+using Xunit;
+
+namespace GameEntities.Tests
+{
+	public class WindowTests
+	{
+		class TestMenu : GeneralMenuWindow { }
+		class TipWindow : GeneralWindow { }
+		class GameHandler : GameTypeHandler { }
+		class CameraHandler : CameraTypeHandler
+		{
+			public int Ticks;
+			protected override void OnTick( EControl owner, float delta ) { Ticks++; }
+		}
+
+		static ScreenControlManager Screen { get { return ScreenControlManager.Instance; } }
+
+		static GeneralWindow OpenGameWindow( GeneralWindow window )
+		{
+			GameMap.Instance.GameWindow = window;
+			Screen.Controls.Add( window );
+			return window;
+		}
+
+		[Fact]
+		public void CreditsFadeInRollToTheEndShowFinalTextsAndCloseOnEscape()
+		{
+			TestWorld.Start( withMap: true );
+			File.WriteAllLines( Path.Combine( VirtualFileSystem.ExecutableDirectoryPath, "credits.txt" ),
+				new[] { "<C><B>The End", "<L>Made with care", "<R><S>Thanks" } );
+			CreditsWindow credits = new CreditsWindow();
+			Screen.Controls.Add( credits );
+			Control root = (Control)credits.Controls[ 0 ];
+			Control slide = root.Controls[ "masterSlide" ];
+			TextBox first = (TextBox)slide.Controls[ 2 ];
+			Assert.Equal( 5, slide.Controls.Count );
+			Assert.Equal( "The End", first.Text );
+			Assert.Equal( HorizontalAlign.Center, first.TextHorizontalAlign );
+			Assert.Equal( 0.075f, first.Font.Height );
+			Assert.EndsWith( "tomas_verrin_-_the_fear.ogg", SoundWorld.Instance.LastSoundPlayed );
+
+			Entities.Instance.Tick( 1 );
+			Assert.False( EntitySystemWorld.Instance.Simulation );
+			Assert.InRange( root.ColorMultiplier.Alpha, 0.45f, 0.55f );
+			Assert.Equal( 0, root.Controls[ "final1" ].ColorMultiplier.Alpha );
+
+			Entities.Instance.Tick( 60 );
+			Assert.InRange( slide.Position.Value.Y, -251, -250 );
+			Assert.Equal( 1, root.Controls[ "final1" ].ColorMultiplier.Alpha );
+			Assert.Equal( "by Jon Harlow", root.Controls[ "final2" ].Text );
+
+			Assert.True( Screen.DoKeyUp( new KeyEvent( EKeys.Escape ) ) );
+			Entities.Instance.Tick( 0.1f );
+			Assert.DoesNotContain( credits, Screen.Controls );
+			Assert.True( GameMap.Instance.ShouldLoadCorporateDesktop );
+		}
+
+		[Fact]
+		public void MenuExitClosesTheWindowOnTheKeyBoundToIt()
+		{
+			TestWorld.Start( withMap: true );
+			TestMenu menu = new TestMenu();
+			Screen.Controls.Add( menu );
+			Assert.False( Screen.DoKeyDown( new KeyEvent( EKeys.Q ) ) );
+			Assert.True( Screen.DoKeyDown( new KeyEvent( EKeys.Escape ) ) );
+			Entities.Instance.Tick( 0.1f );
+			Assert.DoesNotContain( menu, Screen.Controls );
+		}
+
+		[Fact]
+		public void TooltipShowsOverTheNamedControlOfTheWindowClassAndClearsOnMove()
+		{
+			TestWorld.Start( withMap: true );
+			GeneralWindow window = OpenGameWindow( new TipWindow() );
+			window.Controls.Add( new Control { Name = "ok", Position = new EControl.ScaleValue( EControl.ScaleType.Screen, new Vec2( 0.4f, 0.4f ) ),
+				Size = new EControl.ScaleValue( EControl.ScaleType.Screen, new Vec2( 0.2f, 0.2f ) ) } );
+			new GameHandler().SetAttached( null );
+			TooltipType.TooltipWindowCollectionItem item = new TooltipType.TooltipWindowCollectionItem { WindowClass = "TipWindow" };
+			item.Tooltips.Add( new TooltipType.TooltipWindowCollectionItem.TooltipCollectionItem { ID = "ok", Text = "Press OK" } );
+			( (TooltipType)EntityTypes.Instance.GetByName( "Tooltip" ) ).Windows.Add( item );
+
+			EngineApp.Instance.MousePosition = new Vec2( 0.5f, 0.5f );
+			Entities.Instance.Tick( 0.2f );
+			TooltipBox box = Screen.Controls.OfType<TooltipBox>().Single();
+			Assert.Equal( "Press OK", box.Text );
+			Assert.True( box.Visible );
+
+			EngineApp.Instance.MousePosition = new Vec2( 0.9f, 0.9f );
+			Entities.Instance.Tick( 0.2f );
+			Assert.Null( box.Text );
+			Assert.False( box.Visible );
+		}
+
+		[Fact]
+		public void SetAttachedMakesTheHandlerCurrentAndUnhooksThePreviousOne()
+		{
+			TestWorld.Start( withMap: true );
+			OpenGameWindow( new GeneralWindow() );
+			CameraHandler first = new CameraHandler();
+			CameraHandler second = new CameraHandler();
+			first.SetAttached();
+			second.SetAttached();
+			Entities.Instance.Tick( 0.1f );
+			Assert.Same( second, GameMap.Instance.CameraTypeHandler );
+			Assert.Equal( 0, first.Ticks );
+			Assert.Equal( 3, second.Ticks );
+		}
+
+		[Fact]
+		public void SettingsAreReloadedForMapAndWorldWhenTheMapIsDestroyed()
+		{
+			TestWorld.Start( withMap: true );
+			SettingsType old = GameMap.Settings;
+			OpenGameWindow( new GeneralWindow() );
+			new GameHandler().SetAttached( null );
+			GameMap.Instance.SetDeleted();
+			Entities.Instance.Tick( 0.1f );
+			Assert.NotSame( old, GameMap.Settings );
+			Assert.Equal( "Settings", GameMap.Settings.Name );
+			Assert.Same( GameMap.Settings, ( (GameWorldType)EntitySystemWorld.Instance.DefaultWorldType ).Settings );
+		}
+	}
+}
