@@ -13,7 +13,7 @@ namespace GameEntities.Tests
 		{
 			get
 			{
-				string dir = Path.GetDirectoryName( typeof( TestWorld ).Assembly.Location );
+				string dir = Path.GetDirectoryName( new System.Uri( typeof( TestWorld ).Assembly.CodeBase ).LocalPath );
 				while( !Directory.Exists( Path.Combine( dir, "Data" ) ) )
 					dir = Path.GetDirectoryName( dir );
 				return Path.Combine( dir, "Data" );
