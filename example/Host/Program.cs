@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using Engine.EntitySystem;
 using Engine.MapSystem;
@@ -13,6 +14,7 @@ using Engine.MapSystem;
 static class Host
 {
 	static readonly List<Entity> pending = new List<Entity>();
+	static readonly Dictionary<string, object> objects = new Dictionary<string, object>();
 	static readonly Assembly game = Assembly.Load( "GameEntities" );
 
 	static int Main( string[] args )
@@ -62,7 +64,7 @@ static class Host
 		case "set":
 			{
 				object target = Find( w[ 1 ] );
-				MemberInfo member = Member( target.GetType(), w[ 2 ] );
+				MemberInfo member = Member( target as Type ?? target.GetType(), w[ 2 ] );
 				string text = string.Join( " ", w.Skip( 3 ) );
 				if( member is PropertyInfo p )
 					p.SetValue( target, Convert( text, p.PropertyType ) );
@@ -72,6 +74,9 @@ static class Host
 			}
 		case "attach":
 			( (MapObject)Find( w[ 1 ] ) ).Attach( new MapObjectAttachedMapObject { MapObject = (MapObject)Find( w[ 2 ] ) } );
+			break;
+		case "new":
+			objects[ w[ 2 ] ] = Activator.CreateInstance( game.GetTypes().First( t => t.Name == w[ 1 ] ) );
 			break;
 		case "call":
 			Call( Find( w[ 1 ] ), w[ 2 ], w.Skip( 3 ).ToArray() );
@@ -95,22 +100,29 @@ static class Host
 				Engine.UISystem.ScreenControlManager.Instance.DoKeyUp( new Engine.UISystem.KeyEvent( key ) );
 				break;
 			}
+		case "on":
+			{
+				object target = Find( w[ 1 ] );
+				EventInfo info = target.GetType().GetEvent( w[ 2 ] );
+				ParameterExpression[] ps = info.EventHandlerType.GetMethod( "Invoke" ).GetParameters().Select( p => Expression.Parameter( p.ParameterType ) ).ToArray();
+				Expression call = Expression.Call( typeof( Host ).GetMethod( "Raised", BindingFlags.NonPublic | BindingFlags.Static ), Expression.Constant( w[ 1 ] + "." + w[ 2 ] ),
+					Expression.NewArrayInit( typeof( object ), ps.Select( p => Expression.Convert( p, typeof( object ) ) ) ) );
+				info.AddEventHandler( target, Expression.Lambda( info.EventHandlerType, call, ps ).Compile() );
+				break;
+			}
 		case "tick":
 			Entities.Instance.Tick( float.Parse( w[ 1 ] ) );
 			break;
 		case "print":
 			{
-				object target = Find( w[ 1 ] );
-				if( w.Length > 2 )
+				object target = Find( w[ 1 ], false );
+				if( target == null )
 				{
-					object value = target;
-					foreach( string part in w[ 2 ].Split( '.' ) )
-					{
-						MemberInfo member = Member( value.GetType(), part );
-						value = member is PropertyInfo p ? p.GetValue( value ) : ( (FieldInfo)member ).GetValue( value );
-					}
-					Console.WriteLine( w[ 1 ] + "." + w[ 2 ] + " = " + Show( value ) );
+					Console.WriteLine( w[ 1 ] + ": none (destroyed or closed)" );
+					break;
 				}
+				if( w.Length > 2 )
+					Console.WriteLine( w[ 1 ] + "." + w[ 2 ] + " = " + Show( Find( w[ 1 ] + "." + w[ 2 ] ) ) );
 				else
 					Console.WriteLine( Describe( target ) );
 				break;
@@ -128,7 +140,7 @@ static class Host
 			entity.PostCreate( true );
 	}
 
-	static object Find( string name )
+	static object Find( string name, bool required = true )
 	{
 		// NAME.MEMBER.INDEX... reaches unnamed objects, e.g. magician.Spells.0
 		string[] path = name.Split( '.' );
@@ -137,7 +149,7 @@ static class Host
 			object value = Find( path[ 0 ] );
 			foreach( string part in path.Skip( 1 ) )
 			{
-				MemberInfo member = part.All( char.IsDigit ) ? null : Member( value.GetType(), part );
+				MemberInfo member = part.All( char.IsDigit ) ? null : Member( value as Type ?? value.GetType(), part );
 				value = member == null ? ( (System.Collections.IList)value )[ int.Parse( part ) ] :
 					member is PropertyInfo p ? p.GetValue( value ) : ( (FieldInfo)member ).GetValue( value );
 			}
@@ -146,8 +158,12 @@ static class Host
 		Entity entity = Entities.Instance.GetByName( name ) ?? pending.FirstOrDefault( e => e.Name == name );
 		if( entity != null )
 			return entity;
+		if( objects.ContainsKey( name ) )
+			return objects[ name ];
 		object control = Engine.UISystem.ScreenControlManager.Instance.Controls.FirstOrDefault( c => c.GetType().Name == name );
 		if( control == null )
+			control = game.GetTypes().FirstOrDefault( t => t.Name == name );
+		if( control == null && required )
 			throw new Exception( "no entity or window named '" + name + "'" );
 		return control;
 	}
@@ -166,7 +182,7 @@ static class Host
 
 	static void Call( object target, string name, string[] args )
 	{
-		MethodInfo method = target.GetType().GetMethods( BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance )
+		MethodInfo method = ( target as Type ?? target.GetType() ).GetMethods( BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static )
 			.Where( m => m.Name == name && m.GetParameters().Length >= args.Length &&
 				m.GetParameters().Skip( args.Length ).All( p => p.IsOptional ) )
 			.OrderBy( m => m.GetParameters().Length - args.Length ).FirstOrDefault();
@@ -181,6 +197,8 @@ static class Host
 
 	static object Convert( string text, Type type )
 	{
+		if( objects.ContainsKey( text ) && type.IsInstanceOfType( objects[ text ] ) )
+			return objects[ text ];
 		if( typeof( EntityType ).IsAssignableFrom( type ) )
 			return EntityTypes.Instance.GetByName( text );
 		if( typeof( Entity ).IsAssignableFrom( type ) )
@@ -191,6 +209,11 @@ static class Host
 		if( parse != null && type != typeof( string ) )
 			return parse.Invoke( null, new object[] { text } );
 		return TypeDescriptor.GetConverter( type ).ConvertFromInvariantString( text );
+	}
+
+	static void Raised( string name, object[] args )
+	{
+		Console.WriteLine( name + "( " + string.Join( ", ", args.Select( Show ) ) + " )" );
 	}
 
 	static string Show( object value )

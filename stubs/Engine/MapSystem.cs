@@ -244,7 +244,7 @@ namespace Engine.MapSystem
 			return SceneNode.GetBox();
 		}
 
-		// The body follows the mesh; a moved dynamic body moves the owner in the physics step.
+		// The body follows the mesh (and a moved dynamic main body moves the owner: PhysicsWorld.MoveOwner).
 		internal override void Update()
 		{
 			base.Update();

@@ -135,7 +135,8 @@ namespace Engine.PhysicsSystem
 		public delegate void CollisionDelegate( ref CollisionEvent collisionEvent );
 		public event CollisionDelegate Collision;
 
-		Vec3 impulse;
+		Vec3 impulse, position;
+		Quat rotation;
 		bool pushedToWorld;
 
 		public Body()
@@ -145,9 +146,9 @@ namespace Engine.PhysicsSystem
 		}
 
 		public string Name { get; set; }
-		public Vec3 Position { get; set; }
+		public Vec3 Position { get { return position; } set { position = value; PhysicsWorld.MoveOwner( this, false ); } }
 		public Vec3 OldPosition { get; set; }
-		public Quat Rotation { get; set; }
+		public Quat Rotation { get { return rotation; } set { rotation = value; PhysicsWorld.MoveOwner( this, true ); } }
 		public Quat OldRotation { get; set; }
 		public Vec3 LinearVelocity { get; set; }
 		public Vec3 AngularVelocity { get; set; }
@@ -404,11 +405,11 @@ namespace Engine.PhysicsSystem
 				b.Minimum.Y <= a.Maximum.Y && a.Minimum.Z <= b.Maximum.Z && b.Minimum.Z <= a.Maximum.Z;
 		}
 
-		// The first body of a map object's model, once no longer where its mesh puts it, takes the object along.
-		static void MoveOwner( Body body )
+		// A moved (or turned) dynamic body that is the first of a map object's model takes the object along.
+		internal static void MoveOwner( Body body, bool turned )
 		{
 			MapObject owner = body._InternalUserData as MapObject;
-			if( owner == null || owner.PhysicsModel == null || owner.PhysicsModel.Bodies[ 0 ] != body )
+			if( body.Static || owner == null || owner.PhysicsModel == null || Array.IndexOf( owner.PhysicsModel.Bodies, body ) != 0 )
 				return;
 			foreach( MapObjectAttachedObject attached in owner.AttachedObjects )
 			{
@@ -418,9 +419,9 @@ namespace Engine.PhysicsSystem
 				Vec3 position, scale;
 				Quat rotation;
 				mesh.GetGlobalTransform( out position, out rotation, out scale );
-				if( position != body.Position || !rotation.Equals( body.Rotation ) )
+				if( turned ? !rotation.Equals( body.Rotation ) : position != body.Position )
 				{
-					Quat r = body.Rotation * mesh.RotationOffset.GetInverse();
+					Quat r = turned ? body.Rotation * mesh.RotationOffset.GetInverse() : owner.Rotation;
 					owner.SetTransform( body.Position - ( mesh.PositionOffset * owner.Scale ) * r, r, owner.Scale );
 				}
 				return;
@@ -457,7 +458,6 @@ namespace Engine.PhysicsSystem
 			{
 				body.Step( delta );
 				Land( body );
-				MoveOwner( body );
 			}
 			for( int i = 0; i < all.Length; i++ )
 			{
