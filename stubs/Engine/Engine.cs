@@ -7,11 +7,6 @@ namespace Engine
 {
 	public static class Log
 	{
-		public static void Info( string text )
-		{
-			Console.Out.WriteLine( text );
-		}
-
 		public static void Warning( string text )
 		{
 			Console.Out.WriteLine( "Warning: " + text );
@@ -56,11 +51,6 @@ namespace Engine
 			if( Tick != null )
 				Tick( delta );
 		}
-	}
-
-	public static class EngineDebugSettings
-	{
-		public static bool DrawGameSpecificDebugGeometry { get; set; }
 	}
 }
 

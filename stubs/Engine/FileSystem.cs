@@ -25,10 +25,5 @@ namespace Engine.FileSystem
 		{
 			return File.Exists( VirtualFileSystem.GetRealPathByVirtual( path ) );
 		}
-
-		public static Stream Open( string path )
-		{
-			return File.OpenRead( VirtualFileSystem.GetRealPathByVirtual( path ) );
-		}
 	}
 }

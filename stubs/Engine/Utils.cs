@@ -25,7 +25,6 @@ namespace Engine.Utils
 		public string Data { get { return data; } set { data = value ?? ""; } }
 		public TextBlock Parent { get { return parent; } }
 		public IList<TextBlock> Children { get { return children.AsReadOnly(); } }
-		public IList<Attribute> Attributes { get { return attributes.AsReadOnly(); } }
 
 		public TextBlock FindChild( string name )
 		{
