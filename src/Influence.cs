@@ -102,14 +102,15 @@ namespace GameEntities
 		{
 			base.OnPostCreate( loaded );
 			AddTimer();
+			//counted down after the tick: the subclasses' OnTick reads the time left with the running tick
+			Tick += delegate { remainingTime -= TickDelta; };
 		}
 
 		protected override void OnTick()
 		{
 			base.OnTick();
 
-			remainingTime -= TickDelta;
-			if( remainingTime <= 0 )
+			if( remainingTime <= TickDelta )
 				SetShouldDelete();
 		}
 	}

@@ -19,6 +19,7 @@ static class Host
 
 	static int Main( string[] args )
 	{
+		System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 		string dir = AppDomain.CurrentDomain.BaseDirectory;
 		while( dir != null && !Directory.Exists( Path.Combine( dir, "Data" ) ) )
 			dir = Path.GetDirectoryName( dir.TrimEnd( '/', '\\' ) );

@@ -76,6 +76,22 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void AggressiveMoveHaltsToFireThenGoesOn()
+		{
+			TestWorld.Start( withMap: true );
+			( (DynamicType)EntityTypes.Instance.GetByName( "Trooper" ) ).TargetPriority = 1;
+			ArmedUnit attacker = Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
+			ArmedUnit enemy = Unit( "Trooper", "AI", "BadFaction", 10 );
+			( (AttackAI)attacker.Intellect ).Order = new AttackAI.AggressiveMoveOrder( new Vec3( 0, 10, 0 ) );
+			Entities.Instance.Tick( 1.5f );
+			Assert.Equal( 2, Bullets().Length );
+			Assert.Equal( Vec3.Zero, attacker.Position );
+			enemy.Die();
+			Entities.Instance.Tick( 6 );
+			Assert.Equal( new Vec3( 0, 10, 0 ), attacker.Position );
+		}
+
+		[Fact]
 		public void MoveAIMovesToOrderPointAndReportsAccomplished()
 		{
 			TestWorld.Start( withMap: true );

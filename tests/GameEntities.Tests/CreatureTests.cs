@@ -1,6 +1,7 @@
 using System.Linq;
 using Engine.EntitySystem;
 using Engine.MapSystem;
+using Engine.MathEx;
 using Xunit;
 
 namespace GameEntities.Tests
@@ -30,6 +31,18 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void IdleFlexWandersWithinTheMap()
+		{
+			TestWorld.Start( withMap: true );
+			eFlex flex = Create<eFlex>( "eFlex" );
+			flex.Position = new Vec3( 100, -100, 0 );
+			Ticks( 1 );
+			Assert.Equal( new Vec3( 50, -50, 0 ), flex.CurrentTask.Position );
+			Entities.Instance.Tick( 7.5f );
+			Assert.True( System.Math.Abs( flex.Position.X ) <= 50 && System.Math.Abs( flex.Position.Y ) <= 50 );
+		}
+
+		[Fact]
 		public void FlexEatsTree()
 		{
 			TestWorld.Start( withMap: true );
@@ -41,6 +54,22 @@ namespace GameEntities.Tests
 			Ticks( 2 );
 			Assert.InRange( tree.Energy, 44.8f, 45f );
 			Assert.Equal( 0, flex.Hungry );
+		}
+
+		[Fact]
+		public void HungryFlexFindsTheNearestTree()
+		{
+			TestWorld.Start( withMap: true );
+			eTree far = Create<eTree>( "eTree" ), near = Create<eTree>( "eTree" );
+			far.Position = new Vec3( 15, 0, 0 );
+			near.Position = new Vec3( 5, 0, 0 );
+			far.Energy = near.Energy = 50;
+			eFlex flex = Create<eFlex>( "eFlex" );
+			flex.Walk = flex.Meat = 0;
+			flex.Hungry = 5;
+			Entities.Instance.Tick( 1 );
+			Assert.True( near.Energy < 45 );
+			Assert.Equal( 50, far.Energy );
 		}
 
 		[Fact]

@@ -24,10 +24,11 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
-		public void CranePullsAMagneticObjectHoldsItWhileTurningAndLetsGoOnContact()
+		public void CranePullsTheTopMagneticObjectHoldsItWhileTurningAndLetsGoOnContact()
 		{
 			TestWorld.Start( withMap: true );
 			HOCrane crane = Make<HOCrane>( "HOCrane", "Krane", 0, 0, 0 );
+			Make<HOGear>( "HOGear", "low", 7, 0, -0.5f ).IsMagnetic = true;
 			HOGear gear = Make<HOGear>( "HOGear", "gear", 7, 0, 0.5f );
 			gear.IsMagnetic = true;
 
@@ -44,6 +45,32 @@ namespace GameEntities.Tests
 			Entities.Instance.Tick( 0.5f );
 			Assert.False( crane.IsMagnetedAttached );
 			Assert.True( gear.Position.Z < 8 );
+		}
+
+		[Fact]
+		public void CraneMagnetSlidesAndKeepsItsSlideWhenTurned()
+		{
+			TestWorld.Start( withMap: true );
+			HOCrane crane = Make<HOCrane>( "HOCrane", "Krane", 0, 0, 0 );
+			crane.SetVerticalValue( 2 );
+			crane.SetHorizontalValue( 90 );
+			AssertNear( new Vec3( 2, -7, 9.5f ), crane.GetAttachedMeshByAlias( "Magnit" ).Body.Position );
+		}
+
+		[Fact]
+		public void CranePullsTheNamedObjectAndDropsItOnTheSecondToggle()
+		{
+			TestWorld.Start( withMap: true );
+			HOCollected named = Make<HOCollected>( "HOGear", "named", 3, 0, 0.5f );
+			HOCrane crane = Make<HOCrane>( "HOCrane", "Krane", 0, 0, 0 );
+			crane.MagnetedObjectName = "named";
+			Assert.True( crane.ToggleMagnit() );
+			Entities.Instance.Tick( 1.5f );
+			AssertNear( new Vec3( 7, 0, 8.5f ), named.Position );
+			Assert.False( crane.ToggleMagnit() );
+			Entities.Instance.Tick( 0.5f );
+			Assert.False( crane.IsMagnetedAttached );
+			Assert.True( named.Position.Z < 8 );
 		}
 
 		[Fact]
@@ -91,6 +118,24 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void KranVertoletSkipPutsTheEggOnPila2()
+		{
+			TestWorld.Start( withMap: true );
+			HOCollected egg = Make<HOCollected>( "HOCollected", "l6_sphere02_0", 10, 0, 0 );
+			HOCollected pila = Make<HOCollected>( "HOCollected", "l6_Pila2_0", 14, 3, 0 );
+			egg.Enabled = true;
+			HOKranVertolet kran = Make<HOKranVertolet>( "HOKranVertolet", "kran", 0, 0, 5, true );
+			kran.Status = 2;
+
+			kran.Skip( 0 );
+			Entities.Instance.Tick( 5 );
+			AssertNear( pila.Position, egg.GetPosition() );
+			Assert.False( egg.Visible || egg.Enabled );
+			Assert.Equal( 4, pila.Status );
+			Assert.Equal( 3, kran.Status );
+		}
+
+		[Fact]
 		public void KatapultaThrowsTheSheepAlongTheArmAndAMissedSheepIsReloaded()
 		{
 			TestWorld.Start( withMap: true );
@@ -110,6 +155,37 @@ namespace GameEntities.Tests
 			Assert.Contains( "Name:sheep_dead", GameMap.Instance.ScreenMessages );
 			Assert.True( katapulta.Enabled );
 			Assert.Equal( 0.6f, ( sheep.Position - katapulta.Position ).Length(), 3 );
+		}
+
+		[Fact]
+		public void SheepOnTheIslandStartsTheMechanismAndDies()
+		{
+			TestWorld.Start( withMap: true );
+			EntitySystemWorld.Instance.SerializationMode = SerializationModes.Editor;
+			HOKatapulta katapulta = Make<HOKatapulta>( "HOKatapulta", "Katapulta_0", 0, 0, 0 );
+			HOCollected mechanizm = Make<HOCollected>( "HOCollected", "Mechanizm_0", 5, 0, 0 );
+			HOSheep sheep = Make<HOSheep>( "HOSheep", "sheep", 0, 0, 1 );
+			int actions = 0;
+			mechanizm.DoAction += e => actions++;
+			sheep.AttachToKatapulta();
+			katapulta.Status = 5;
+			katapulta.Fire();
+			sheep.SheepOnIsland = true;
+			sheep.FlyTimeLimit = 1;
+			Entities.Instance.Tick( 1.1f );
+			Assert.Equal( 1, actions );
+			Assert.Equal( 0, katapulta.Status );
+			Assert.True( sheep.IsDestroyed );
+		}
+
+		[Fact]
+		public void CannonPitchTiltsTheBarrelInItsTurnedFrame()
+		{
+			TestWorld.Start( withMap: true );
+			HOCannon cannon = Make<HOCannon>( "HOCannon", "cannon", 0, 0, 0 );
+			cannon.SetHorizontalValue( 90 );
+			cannon.SetVerticalValue( 30 );
+			AssertNear( new Vec3( -0.866f, 0, -0.5f ), new Vec3( 0, 1, 0 ) * cannon.PhysicsModel.GetBody( "Stvol" ).Rotation );
 		}
 
 		[Fact]
@@ -156,6 +232,7 @@ namespace GameEntities.Tests
 
 			Make<HOGear>( "HOGear", "gear2", 2, 0, 1.8f );
 			Entities.Instance.Tick( 0.1f );
+			Assert.NotEqual( Quat.Identity, gear.AttachedObjects[ 0 ].RotationOffset );
 			Assert.True( boat.IsRepaired );
 			Assert.Contains( "CloseKranWindow", GameMap.Instance.ScreenMessages );
 		}

@@ -22,6 +22,17 @@ namespace GameEntities.Tests
 			return (HOCollected)TestWorld.Create( type, null );
 		}
 
+		static HOCollected OnCurve( float x, out MapCurvePoint point )
+		{
+			HOCollected item = Create();
+			var curve = (MapCurve)TestWorld.Create( "MapCurve", null );
+			point = (MapCurvePoint)TestWorld.Create( "MapCurvePoint", null );
+			point.Position = new Vec3( x, 0, 0 );
+			point.Curve = curve;
+			item.MapCurve = curve;
+			return item;
+		}
+
 		[Fact]
 		public void ClickPlaysSoundHidesHelpAndRaisesClick()
 		{
@@ -48,12 +59,8 @@ namespace GameEntities.Tests
 		[Fact]
 		public void MovesAlongCurveAndReportsTrackFinishedOnce()
 		{
-			HOCollected item = Create();
-			var curve = (MapCurve)TestWorld.Create( "MapCurve", null );
-			var point = (MapCurvePoint)TestWorld.Create( "MapCurvePoint", null );
-			point.Position = new Vec3( 3, 0, 0 );
-			point.Curve = curve;
-			item.MapCurve = curve;
+			MapCurvePoint point;
+			HOCollected item = OnCurve( 3, out point );
 			item.MoveOnPath = MoveTypes.OneTime;
 			int finished = 0;
 			item.TrackFinished += e => finished++;
@@ -64,15 +71,36 @@ namespace GameEntities.Tests
 			Assert.Equal( 1, finished );
 		}
 
+		// The curve runs from X 0 at time 0 to X 3 at time 1; three ticks pass the end once.
+		[Theory]
+		[InlineData( MoveTypes.Cycled, .95f, .15f, MoveTypes.Cycled )]
+		[InlineData( MoveTypes.PingPong, .95f, 2.85f, MoveTypes.PingPongReverse )]
+		[InlineData( MoveTypes.OneTimeReverse, .05f, 0, MoveTypes.None )]
+		[InlineData( MoveTypes.CycledReverse, .05f, 2.85f, MoveTypes.CycledReverse )]
+		[InlineData( MoveTypes.PingPongReverse, .05f, .15f, MoveTypes.PingPong )]
+		[InlineData( MoveTypes.Reset, .5f, 0, MoveTypes.None )]
+		public void TrackEndWrapsReflectsOrStopsByMode( MoveTypes mode, float start, float x, MoveTypes after )
+		{
+			MapCurvePoint point;
+			HOCollected item = OnCurve( 3, out point );
+			item.MoveOnPath = mode;
+			item.MoveTime = start;
+			int finished = 0;
+			float progress = -1;
+			item.TrackFinished += e => finished++;
+			item.TrackProgress += ( e, t ) => progress = t;
+			Entities.Instance.Tick( 3 * Entity.TickDelta );
+			Assert.Equal( x, item.Position.X, 2 );
+			Assert.Equal( x / 3, progress, 2 );
+			Assert.Equal( 1, finished );
+			Assert.Equal( after, item.MoveOnPath );
+		}
+
 		[Fact]
 		public void CurveSpeedRetimesPointsByLength()
 		{
-			HOCollected item = Create();
-			var curve = (MapCurve)TestWorld.Create( "MapCurve", null );
-			var point = (MapCurvePoint)TestWorld.Create( "MapCurvePoint", null );
-			point.Position = new Vec3( 6, 0, 0 );
-			point.Curve = curve;
-			item.MapCurve = curve;
+			MapCurvePoint point;
+			HOCollected item = OnCurve( 6, out point );
 			item.СurveSpeed = 2;
 			item.CalculateCurveLenghtByTime();
 			Assert.Equal( 3, point.Time, 2 );
@@ -182,6 +210,93 @@ namespace GameEntities.Tests
 			Invoke( loaded, "OnLoad", block );
 			loaded.PostCreate( true );
 			Assert.False( loaded.AttachedObjects.Single( a => a.Alias == "Body" ).Visible );
+		}
+
+		[Fact]
+		public void FlyToInvertoryWaitsFliesThenIsCollectedBackAtStart()
+		{
+			HOCollected item = Create();
+			GameMap.Instance.InvertoryPos = new Vec3( 0, 4, 0 );
+			item.FlyToInvertory();
+			Entities.Instance.Tick( .2f );
+			Assert.Equal( 0, item.Position.Y );
+			Entities.Instance.Tick( .3f );
+			Assert.Equal( 2, item.Position.Y, 2 );
+			Entities.Instance.Tick( .3f );
+			Assert.Equal( Vec3.Zero, item.Position );
+			Assert.False( item.Visible || item.Enabled );
+			Assert.True( item.Collected );
+		}
+
+		[Fact]
+		public void CollectedSwellsAndShrinksAwayThenShowGrowsBackAfterItsDelay()
+		{
+			HOCollected item = Create();
+			item.ObjectCollected();
+			Entities.Instance.Tick( .15f );
+			Assert.True( item.Scale.X > 1.1f );
+			Entities.Instance.Tick( .6f );
+			Assert.Equal( Vec3.Zero, item.Scale );
+			Assert.False( item.Visible || item.Enabled );
+			item.ObjectShow( .2f );
+			Entities.Instance.Tick( .15f );
+			Assert.Equal( Vec3.Zero, item.Scale );
+			Entities.Instance.Tick( .8f );
+			Assert.Equal( new Vec3( 1, 1, 1 ), item.Scale );
+			Assert.True( item.Visible && item.Enabled && !item.Collected );
+		}
+
+		[Fact]
+		public void HelpPulsesTheMeshUpThenBackToOne()
+		{
+			HOCollected item = Create();
+			item.DoHelp();
+			Entities.Instance.Tick( .2f );
+			Assert.Equal( 1.4f, item.AttachedObjects[ 0 ].ScaleOffset.Z, 2 );
+			Entities.Instance.Tick( 1 );
+			Assert.Equal( new Vec3( 1, 1, 1 ), item.AttachedObjects[ 0 ].ScaleOffset );
+		}
+
+		[Fact]
+		public void PositionOffsetsReplaceEachOtherAndMoveTheMeshBounds()
+		{
+			HOCollected item = Create();
+			item.Position = new Vec3( 1, 0, 0 );
+			item.SetPositionOffset( new Vec3( 0, 0, 2 ) );
+			item.SetPosition( new Vec3( 4, 0, 0 ) );
+			Assert.Equal( new Vec3( 4, 0, 0 ), item.GetPosition() );
+			Assert.Equal( new Vec3( 3.5f, -.5f, -.5f ), item.GetBounds().Minimum );
+		}
+
+		[Fact]
+		public void QuestionBobsUpAndSquashesAroundItsRestPose()
+		{
+			HOCollected question = Create( "HOQuestion" );
+			Entities.Instance.Tick( Entity.TickDelta );
+			Assert.Equal( .4f, question.Position.Z, 2 );
+			Assert.Equal( 1.25f, question.Scale.Z, 2 );
+			Entities.Instance.Tick( .87f );
+			Assert.Equal( 0, question.Position.Z, 2 );
+		}
+
+		[Fact]
+		public void CollectedBGFindsItsBackgroundBillboard()
+		{
+			var bg = (HOCollectedBG)Create( "HOCollectedBG" );
+			Assert.Equal( "Background", bg.Background.Alias );
+		}
+
+		[Fact]
+		public void SawGearSpinsWhileFixingAndStopsWhenFixed()
+		{
+			HOCollected saw = Create( "HOSawGear" );
+			saw.Status = (int)HealthStatuses.Fixing;
+			Entities.Instance.Tick( .1f );
+			Quat turned = saw.AttachedObjects[ 0 ].RotationOffset;
+			Assert.NotEqual( Quat.Identity, turned );
+			saw.Status = (int)HealthStatuses.Fixed;
+			Entities.Instance.Tick( .1f );
+			Assert.Equal( turned, saw.AttachedObjects[ 0 ].RotationOffset );
 		}
 
 		static void Invoke( object target, string method, params object[] args )

@@ -126,7 +126,52 @@ namespace GameEntities.Tests
 			Entities.Instance.Tick( 0.5f );
 			Assert.InRange( unit.Life, 40, 50 );
 			Entities.Instance.Tick( 1 );
-			Assert.InRange( unit.Life, 69, 72 );
+			Assert.InRange( unit.Life, 69.9f, 70.1f );
+		}
+
+		[Fact]
+		public void LifeTimeResourceIsTheTimeLeft()
+		{
+			TestWorld.Start( withMap: true );
+			( (ResourceablePropertyType)EntityTypes.Instance.GetByName( "Health" ) ).Property = ResourceablePropertyType.PropertyValue.LifeTime;
+			( (DynamicType)EntityTypes.Instance.GetByName( "Magician" ) ).LifeTime = 40;
+			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Spell spell = magician.Spells[ 0 ];
+			spell.SetTarget( Create<Unit>( "Trooper", "AI", "BadFaction", 5 ) );
+			Assert.True( spell.Perform() );
+			Assert.Equal( 100, magician.Life );
+			Entities.Instance.Tick( 11 );
+			Assert.False( spell.Perform() );
+		}
+
+		[Fact]
+		public void SlotNotInUseGivesASpellThatCannotBeCast()
+		{
+			TestWorld.Start( withMap: true );
+			var type = (MagicianUnitType)EntityTypes.Instance.GetByName( "Magician" );
+			type.Spells[ 1 ].InUse = false;
+			type.Spells.Insert( 0, new CollectionEditorType.EntityTypeSlotCollectionItem<SpellType>() );
+			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Assert.Equal( 2, magician.Spells.Count );
+			Assert.False( magician.Spells[ 1 ].Perform() );
+			Assert.True( magician.Spells[ 0 ].Perform() );
+		}
+
+		[Fact]
+		public void InvulnerableLastsUntilTheLastShieldAndNeedsLife()
+		{
+			TestWorld.Start( withMap: true );
+			Unit unit = Create<Unit>( "Trooper", "AI", "GoodFaction", 0 );
+			GameEntities.Influence.Add( Influence( "Shield" ), unit, 1, null );
+			GameEntities.Influence.Add( Influence( "Shield" ), unit, 2, null );
+			Entities.Instance.Tick( 1.5f );
+			Assert.True( unit.IsConditionsAllSet( Invulnerable ) );
+			Entities.Instance.Tick( 1 );
+			Assert.False( unit.IsConditionsAllSet( Invulnerable ) );
+			Dynamic rock = (Dynamic)TestWorld.Create( "Dynamic", null );
+			GameEntities.Influence.Add( Influence( "Shield" ), rock, 1, null );
+			Entities.Instance.Tick( 0.1f );
+			Assert.False( rock.IsConditionsAllSet( Invulnerable ) );
 		}
 
 		[Fact]

@@ -71,6 +71,27 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void NormalStateKeepsTheMarkerShownAndStillAfterEmphasis()
+		{
+			TestWorld.Start( withMap: true );
+			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
+			Control( unit, "GoodFaction" );
+			Marker.SetNormalState( unit, true );
+			Marker.SetEmphasizedState( unit, true );
+			Entities.Instance.Tick( 0.2f );
+			Marker.SetEmphasizedState( unit, false );
+			MapObjectAttachedMapObject marker = unit.AttachedObjects.OfType<MapObjectAttachedMapObject>().Single();
+			Quat turn = marker.RotationOffset;
+			Entities.Instance.Tick( 0.2f );
+
+			Assert.True( marker.Visible );
+			Assert.Equal( new Vec3( 1, 1, 1 ), marker.ScaleOffset );
+			Assert.Equal( turn, marker.RotationOffset );
+			Marker.SetNormalState( unit, false );
+			Assert.False( marker.Visible );
+		}
+
+		[Fact]
 		public void UserDataKeepsOneItemPerType()
 		{
 			TestWorld.Start();

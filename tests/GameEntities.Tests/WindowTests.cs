@@ -4,6 +4,7 @@ using Engine;
 using Engine.EntitySystem;
 using Engine.FileSystem;
 using Engine.MathEx;
+using Engine.Renderer;
 using Engine.SoundSystem;
 using Engine.UISystem;
 using Xunit;
@@ -14,7 +15,13 @@ namespace GameEntities.Tests
 	{
 		class TestMenu : GeneralMenuWindow { }
 		class TipWindow : GeneralWindow { }
-		class GameHandler : GameTypeHandler { }
+		class GameHandler : GameTypeHandler
+		{
+			public string Seen = "";
+			protected override void OnTick( EControl owner, float delta ) { Seen += "T"; }
+			protected override void OnRender( EControl owner, GuiRenderer renderer ) { Seen += "R"; }
+			protected override void OnMouseMove( EControl owner ) { Seen += "M"; }
+		}
 		class CameraHandler : CameraTypeHandler
 		{
 			public int Ticks;
@@ -35,16 +42,13 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			File.WriteAllLines( Path.Combine( VirtualFileSystem.ExecutableDirectoryPath, "credits.txt" ),
-				new[] { "<C><B>The End", "<L>Made with care", "<R><S>Thanks" } );
+				new[] { "<C><B>The End", "<L><M>Made with care", "<R><S>Thanks" } );
 			CreditsWindow credits = new CreditsWindow();
 			Screen.Controls.Add( credits );
 			Control root = (Control)credits.Controls[ 0 ];
 			Control slide = root.Controls[ "masterSlide" ];
-			TextBox first = (TextBox)slide.Controls[ 2 ];
-			Assert.Equal( 5, slide.Controls.Count );
-			Assert.Equal( "The End", first.Text );
-			Assert.Equal( HorizontalAlign.Center, first.TextHorizontalAlign );
-			Assert.Equal( 0.075f, first.Font.Height );
+			Assert.Equal( new[] { "The End Center 0.075", "Made with care Left 0.055", "Thanks Right 0.035" },
+				slide.Controls.OfType<TextBox>().Skip( 2 ).Select( line => line.Text + " " + line.TextHorizontalAlign + " " + line.Font.Height.ToString( System.Globalization.CultureInfo.InvariantCulture ) ) );
 			Assert.EndsWith( "tomas_verrin_-_the_fear.ogg", SoundWorld.Instance.LastSoundPlayed );
 
 			Entities.Instance.Tick( 1 );
@@ -112,6 +116,22 @@ namespace GameEntities.Tests
 			Assert.Same( second, GameMap.Instance.CameraTypeHandler );
 			Assert.Equal( 0, first.Ticks );
 			Assert.Equal( 3, second.Ticks );
+		}
+
+		[Fact]
+		public void GameHandlerGetsTheWindowsTickRenderAndMouseMoveWhileCurrent()
+		{
+			TestWorld.Start( withMap: true );
+			OpenGameWindow( new GeneralWindow() );
+			GameHandler first = new GameHandler();
+			GameHandler second = new GameHandler();
+			first.SetAttached( null );
+			second.SetAttached( null );
+			EngineApp.Instance.MousePosition = new Vec2( 0.3f, 0.3f );
+			Entities.Instance.Tick( Entity.TickDelta );
+			Assert.Same( second, GameMap.Instance.GameTypeHandler );
+			Assert.Equal( "", first.Seen );
+			Assert.Equal( "MTR", second.Seen );
 		}
 
 		[Fact]

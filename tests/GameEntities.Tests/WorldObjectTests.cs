@@ -225,6 +225,21 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void PlayerInventoryTakesNoNewSlotPastFortyFiveButStillStacks()
+		{
+			TestWorld.Start();
+			ItemType logType = (ItemType)EntityTypes.Instance.GetByName( "LogItem" );
+			PlayerInventory.Init();
+			PlayerInventory inventory = PlayerInventory.Instance;
+			for( int n = 0; n < 45; n++ )
+				inventory.Inventory.Add( new InventoryItem { ItemType = logType } );
+			Assert.False( inventory.AddInventoryItem( new InventoryItem { ItemType = (ItemType)EntityTypes.Instance.GetByName( "AudioLog" ) } ) );
+			Assert.True( inventory.AddInventoryItem( new InventoryItem { ItemType = logType } ) );
+			Assert.Equal( 45, inventory.Inventory.Count );
+			Assert.Equal( 2, inventory.Inventory[ 0 ].Quantity );
+		}
+
+		[Fact]
 		public void PlayerInventoryPassesCreditsAndKeepsWeaponInWorld()
 		{
 			TestWorld.Start();
