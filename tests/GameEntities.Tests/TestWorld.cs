@@ -22,6 +22,7 @@ namespace GameEntities.Tests
 
 		public static void Start( bool withMap = false )
 		{
+			System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 			EntitySystemWorld.Shutdown();
 			EntitySystemWorld.Init( DataPath );
 			if( withMap )
