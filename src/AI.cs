@@ -14,8 +14,5 @@ namespace GameEntities
 	/// </summary>
 	public class AI : Intellect
 	{
-		[TypeField]
-		AIType _type = null;
-		public new AIType Type { get { return _type; } }
 	}
 }

@@ -11,12 +11,6 @@ namespace GameEntities
 		{
 			[EntityType.FieldSerialize( "texture" )]
 			string texture;
-
-			public string Texture
-			{
-				get { return texture; }
-				set { texture = value; }
-			}
 		}
 	}
 }

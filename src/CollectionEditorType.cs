@@ -60,12 +60,6 @@ namespace GameEntities
 		{
 			[EntityType.FieldSerialize( "sound" )]
 			string sound;
-
-			public string Sound
-			{
-				get { return sound; }
-				set { sound = value; }
-			}
 		}
 
 		public class GenericStringListCollectionItem

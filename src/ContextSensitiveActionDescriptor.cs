@@ -17,7 +17,6 @@ namespace GameEntities
 		}
 
 		public MapObject MapObject;
-		public Vec3 Position;
 		public Func<MapObject, bool> ActionOnMapObject;
 		public Func<Vec3, bool> ActionOnPosition;
 	}

@@ -17,10 +17,6 @@ namespace GameEntities
 	{
 		public delegate void FactionChangedDelegate( Intellect sender, FactionType faction );
 
-		[TypeField]
-		IntellectType _type = null;
-		public new IntellectType Type { get { return _type; } }
-
 		[FieldSerialize]
 		FactionType faction;
 

@@ -239,7 +239,6 @@ namespace Engine.EntitySystem
 	public enum EntityNetworkTypes
 	{
 		NotSynchronized,
-		ServerOnly,
 		Synchronized,
 	}
 
@@ -535,16 +534,11 @@ namespace Engine.EntitySystem
 
 	public class World : Entity
 	{
-		[TypeField]
-		WorldType _type = null;
-
 		Dictionary<string, object> customSerializationValues = new Dictionary<string, object>();
 
 		public static World Instance { get; private set; }
 
 		public EngineRandom Random { get; } = new EngineRandom();
-
-		public new WorldType Type { get { return _type; } }
 
 		protected override void OnCreate()
 		{
@@ -575,7 +569,6 @@ namespace Engine.EntitySystem
 	public enum SerializationModes
 	{
 		Map,
-		World,
 		Editor,
 	}
 

@@ -20,19 +20,12 @@ namespace Engine.MapSystem
 		[Flags]
 		public enum FilterGroups
 		{
-			None = 0,
-			Group1 = 1,
 			Group2 = 2,
 		}
 
 		public delegate void GetObjectsDelegate( MapObject obj );
 
-		[TypeField]
-		MapType _type = null;
-
 		public static Map Instance { get; private set; }
-
-		public new MapType Type { get { return _type; } }
 
 		IEnumerable<MapObject> MapObjects { get { return Children.OfType<MapObject>().Where( o => o.IsPostCreated && !o.IsDestroyed ).ToArray(); } }
 
@@ -119,8 +112,6 @@ namespace Engine.MapSystem
 		internal Quat rotationOffset = Quat.Identity;
 		[Entity.FieldSerialize( "scaleOffset" )]
 		internal Vec3 scaleOffset = new Vec3( 1, 1, 1 );
-
-		public string Alias { get { return alias; } }
 
 		internal abstract MapObjectAttachedObject CreateObject();
 	}

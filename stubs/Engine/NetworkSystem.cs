@@ -14,7 +14,6 @@ namespace Engine.EntitySystem
 	public enum NetworkDirections
 	{
 		ToClient,
-		ToServer,
 	}
 
 	[AttributeUsage( AttributeTargets.Method )]
@@ -29,27 +28,18 @@ namespace Engine.EntitySystem
 
 	public class SendDataWriter
 	{
-		internal List<object> values = new List<object>();
-
 		public void Write( bool value )
 		{
-			values.Add( value );
 		}
 
 		public void Write( Engine.MathEx.Vec3 value )
 		{
-			values.Add( value );
 		}
 	}
 
 	public class ReceiveDataReader
 	{
-		Queue<object> values;
-
-		public ReceiveDataReader( SendDataWriter writer )
-		{
-			values = new Queue<object>( writer.values );
-		}
+		Queue<object> values = new Queue<object>();
 
 		public bool ReadBoolean()
 		{

@@ -91,38 +91,20 @@ namespace Engine.PhysicsSystem
 		}
 
 		public string Name { get; set; }
-		public Body Body1 { get; private set; }
-		public Body Body2 { get; private set; }
-
-		protected Joint( Body body1, Body body2 )
-		{
-			Body1 = body1;
-			Body2 = body2;
-			body1.Joints.Add( this );
-			if( body2 != null && body2 != body1 )
-				body2.Joints.Add( this );
-		}
 
 		public abstract BaseAxis GetAxisByIndex( int index );
 
-		public void Dispose()
-		{
-			Body1.Joints.Remove( this );
-			if( Body2 != null )
-				Body2.Joints.Remove( this );
-		}
+		public void Dispose() { }
 	}
 
 	public class SliderJoint : Joint
 	{
-		public SliderJoint( Body body1, Body body2 ) : base( body1, body2 ) { }
 		public TranslationAxis Axis { get; } = new TranslationAxis();
 		public override BaseAxis GetAxisByIndex( int index ) { return index == 0 ? Axis : null; }
 	}
 
 	public class HingeJoint : Joint
 	{
-		public HingeJoint( Body body1, Body body2 ) : base( body1, body2 ) { }
 		public BaseAxis Axis { get; } = new BaseAxis();
 		public override BaseAxis GetAxisByIndex( int index ) { return index == 0 ? Axis : null; }
 	}

@@ -117,8 +117,6 @@ namespace Engine.Renderer
 
 	public class DebugGeometry
 	{
-		public ColorValue Color { get; set; }
-
 		public void AddBox( Box box )
 		{
 		}

@@ -1,5 +1,4 @@
 // Stand-in for the game engine's API: sound. Nothing is heard; what is played is recorded.
-using System.Collections.Generic;
 
 namespace Engine.SoundSystem
 {
@@ -36,7 +35,6 @@ namespace Engine.SoundSystem
 		static SoundWorld instance;
 		public static SoundWorld Instance { get { return instance ?? ( instance = new SoundWorld() ); } }
 
-		public List<string> PlayedSounds { get; } = new List<string>();
 		public string LastSoundPlayed { get; private set; }
 
 		public Sound SoundCreate( string name, SoundMode mode )
@@ -51,7 +49,6 @@ namespace Engine.SoundSystem
 			if( sound == null )
 				return null;
 			LastSoundPlayed = sound.Name;
-			PlayedSounds.Add( sound.Name );
 			System.Console.WriteLine( "Sound: " + sound.Name );
 			return new VirtualChannel { CurrentSound = sound, Volume = 1 };
 		}

@@ -13,8 +13,7 @@ namespace Engine.UISystem
 {
 	public enum EKeys
 	{
-		Escape, Return, Space, Tab, Left, Right, Up, Down,
-		A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+		Escape, Q,
 	}
 
 	public class KeyEvent

@@ -17,13 +17,11 @@ namespace Engine.Utils
 
 		string name = "";
 		string data = "";
-		TextBlock parent;
 		List<TextBlock> children = new List<TextBlock>();
 		List<Attribute> attributes = new List<Attribute>();
 
 		public string Name { get { return name; } set { name = value ?? ""; } }
 		public string Data { get { return data; } set { data = value ?? ""; } }
-		public TextBlock Parent { get { return parent; } }
 		public IList<TextBlock> Children { get { return children.AsReadOnly(); } }
 
 		public TextBlock FindChild( string name )
@@ -36,7 +34,7 @@ namespace Engine.Utils
 
 		public TextBlock AddChild( string name, string data = "" )
 		{
-			TextBlock child = new TextBlock { Name = name, Data = data, parent = this };
+			TextBlock child = new TextBlock { Name = name, Data = data };
 			children.Add( child );
 			return child;
 		}
@@ -139,35 +137,6 @@ namespace Engine.Utils
 				if( error != null )
 					return error;
 			}
-		}
-
-		static string Quote( string value )
-		{
-			if( value != "" && value.Trim() == value && value.IndexOfAny( "\"{}\n=".ToCharArray() ) < 0 )
-				return value;
-			return "\"" + value.Replace( "\\", "\\\\" ).Replace( "\"", "\\\"" ) + "\"";
-		}
-
-		void Dump( StringBuilder builder, string indent )
-		{
-			foreach( Attribute attribute in attributes )
-				builder.Append( indent ).Append( Quote( attribute.Name ) ).Append( " = " ).Append( Quote( attribute.Value ) ).Append( "\n" );
-			foreach( TextBlock child in children )
-			{
-				builder.Append( indent ).Append( Quote( child.name ) );
-				if( child.data != "" )
-					builder.Append( " " ).Append( Quote( child.data ) );
-				builder.Append( "\n" ).Append( indent ).Append( "{\n" );
-				child.Dump( builder, indent + "\t" );
-				builder.Append( indent ).Append( "}\n" );
-			}
-		}
-
-		public string DumpToString()
-		{
-			StringBuilder builder = new StringBuilder();
-			Dump( builder, "" );
-			return builder.ToString();
 		}
 
 		public override string ToString()

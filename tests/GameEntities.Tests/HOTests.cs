@@ -170,7 +170,7 @@ namespace GameEntities.Tests
 			HOCollected item = Create();
 			item.PlaySound( "late.ogg", .5f );
 			Entities.Instance.Tick( .4f );
-			Assert.DoesNotContain( "late.ogg", SoundWorld.Instance.PlayedSounds );
+			Assert.NotEqual( "late.ogg", SoundWorld.Instance.LastSoundPlayed );
 			Entities.Instance.Tick( .2f );
 			Assert.Equal( "late.ogg", SoundWorld.Instance.LastSoundPlayed );
 		}
