@@ -8,17 +8,6 @@ namespace GameEntities.Tests
 {
 	public class ArmedTests
 	{
-		static ArmedUnit Unit( string type, string ai, string faction, float x )
-		{
-			ArmedUnit unit = (ArmedUnit)Entities.Instance.Create( type, Map.Instance );
-			unit.Position = new Vec3( x, 0, 0 );
-			unit.PostCreate();
-			AI intellect = (AI)TestWorld.Create( ai, null );
-			intellect.Faction = (FactionType)EntityTypes.Instance.GetByName( faction );
-			intellect.ControlledObject = unit;
-			return unit;
-		}
-
 		static Bullet[] Bullets()
 		{
 			return Map.Instance.Children.OfType<Bullet>().ToArray();
@@ -28,9 +17,9 @@ namespace GameEntities.Tests
 		public void AttackAIFiresAtEnemyInView()
 		{
 			TestWorld.Start( withMap: true );
-			Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
-			Unit( "Trooper", "AI", "GoodFaction", -5 );
-			Unit( "Trooper", "AI", "BadFaction", 10 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "GoodFaction", -5 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "BadFaction", 10 );
 			Entities.Instance.Tick( 0.5f );
 			Bullet bullet = Bullets().Single();
 			Assert.True( bullet.Position.X > 0 && bullet.Position.X < 10 && bullet.Rotation.GetForward().X > 0.99f );
@@ -40,9 +29,9 @@ namespace GameEntities.Tests
 		public void AttackAIPrefersPropertyIDMultiplier()
 		{
 			TestWorld.Start( withMap: true );
-			Unit( "Trooper", "Hunter", "GoodFaction", 0 );
-			Unit( "Trooper", "AI", "BadFaction", -5 );
-			Unit( "HeavyTrooper", "AI", "BadFaction", 15 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "Hunter", "GoodFaction", 0 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "BadFaction", -5 );
+			TestWorld.Unit<ArmedUnit>( "HeavyTrooper", "AI", "BadFaction", 15 );
 			Entities.Instance.Tick( 0.2f );
 			Assert.True( Bullets().Single().Rotation.GetForward().X > 0.99f );
 		}
@@ -53,8 +42,8 @@ namespace GameEntities.Tests
 			TestWorld.Start( withMap: true );
 			RemoteAccess.DeliverActivityDelegate inactive = delegate( object o, ref RemoteAccess.Activity result ) { result = RemoteAccess.Activity.Inactive; };
 			RemoteAccess.DeliverActivity += inactive;
-			Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
-			Unit( "Trooper", "AI", "BadFaction", 10 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "BadFaction", 10 );
 			Entities.Instance.Tick( 0.5f );
 			RemoteAccess.DeliverActivity -= inactive;
 			Assert.Empty( Bullets() );
@@ -64,9 +53,9 @@ namespace GameEntities.Tests
 		public void AttackOrderAttacksItsTargetAndAimsAhead()
 		{
 			TestWorld.Start( withMap: true );
-			ArmedUnit attacker = Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
-			Unit( "Trooper", "AI", "BadFaction", -5 );
-			ArmedUnit target = Unit( "Trooper", "MoveAI", "BadFaction", 10 );
+			ArmedUnit attacker = TestWorld.Unit<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "BadFaction", -5 );
+			ArmedUnit target = TestWorld.Unit<ArmedUnit>( "Trooper", "MoveAI", "BadFaction", 10 );
 			( (AttackAI)attacker.Intellect ).Order = new AttackAI.AttackOrder( target );
 			( (MoveAI)target.Intellect ).Order = new MoveAI.MoveOrder( new Vec3( 10, 100, 0 ) );
 			Entities.Instance.Tick( 1.1f );
@@ -80,8 +69,8 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			( (DynamicType)EntityTypes.Instance.GetByName( "Trooper" ) ).TargetPriority = 1;
-			ArmedUnit attacker = Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
-			ArmedUnit enemy = Unit( "Trooper", "AI", "BadFaction", 10 );
+			ArmedUnit attacker = TestWorld.Unit<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 );
+			ArmedUnit enemy = TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "BadFaction", 10 );
 			( (AttackAI)attacker.Intellect ).Order = new AttackAI.AggressiveMoveOrder( new Vec3( 0, 10, 0 ) );
 			Entities.Instance.Tick( 1.5f );
 			Assert.Equal( 2, Bullets().Length );
@@ -95,7 +84,7 @@ namespace GameEntities.Tests
 		public void MoveAIMovesToOrderPointAndReportsAccomplished()
 		{
 			TestWorld.Start( withMap: true );
-			ArmedUnit unit = Unit( "Trooper", "MoveAI", "GoodFaction", 0 );
+			ArmedUnit unit = TestWorld.Unit<ArmedUnit>( "Trooper", "MoveAI", "GoodFaction", 0 );
 			MoveAI ai = (MoveAI)unit.Intellect;
 			OrderableAI.GeneralOrder.ResultValue result = OrderableAI.GeneralOrder.ResultValue.Aborted;
 			ai.OrderChange += ( old, oldResult, order, u, a ) => result = oldResult;
@@ -111,7 +100,7 @@ namespace GameEntities.Tests
 		public void UseWeaponInfluenceLendsWeaponForItsTime()
 		{
 			TestWorld.Start( withMap: true );
-			ArmedUnit unit = Unit( "Trooper", "AI", "GoodFaction", 0 );
+			ArmedUnit unit = TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "GoodFaction", 0 );
 			Influence.Add( (InfluenceType)EntityTypes.Instance.GetByName( "UseLauncher" ), unit, 1, null );
 			Assert.Equal( "Launcher", unit.ActiveWeapon.Type.Name );
 			Assert.True( unit.WeaponTryFire( false, null ) );

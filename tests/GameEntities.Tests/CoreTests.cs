@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Engine.EntitySystem;
 using Engine.MapSystem;
 using Engine.MathEx;
@@ -103,7 +102,7 @@ namespace GameEntities.Tests
 			var point = (HelperPoint)Entities.Instance.Create( "HelperPoint", Map.Instance );
 			point.ShouldSnapToHeightmap = true;
 			point.Position = new Vec3( 3, 4, 0 );
-			string output = Output( () => point.PostCreate() );
+			string output = TestWorld.Output( () => point.PostCreate() );
 			Assert.Equal( new Vec3( 3, 4, 11.75f ), point.Position );
 			Assert.Contains( "Updated HelperPoint position.Z to 11.75", output );
 		}
@@ -127,25 +126,9 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start();
 			var type = new BlinkGridType();
-			string output = Output( () => type.GridSize = new Vec2i( 61, 8 ) );
+			string output = TestWorld.Output( () => type.GridSize = new Vec2i( 61, 8 ) );
 			Assert.Equal( new Vec2i( 8, 8 ), type.GridSize );
 			Assert.Contains( "Warning: Invalid GridSize", output );
-		}
-
-		static string Output( Action action )
-		{
-			var output = new StringWriter();
-			TextWriter old = Console.Out;
-			Console.SetOut( output );
-			try
-			{
-				action();
-			}
-			finally
-			{
-				Console.SetOut( old );
-			}
-			return output.ToString();
 		}
 	}
 }

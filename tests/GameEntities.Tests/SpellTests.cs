@@ -11,20 +11,6 @@ namespace GameEntities.Tests
 		const MapObjectExtended.ConditionValue Stunned = MapObjectExtended.ConditionValue.Stunned;
 		const MapObjectExtended.ConditionValue Invulnerable = MapObjectExtended.ConditionValue.Invulnerable;
 
-		static T Create<T>( string type, string ai, string faction, float x ) where T : Unit
-		{
-			T unit = (T)Entities.Instance.Create( type, Map.Instance );
-			unit.Position = new Vec3( x, 0, 0 );
-			unit.PostCreate();
-			if( ai != null )
-			{
-				AI intellect = (AI)TestWorld.Create( ai, null );
-				intellect.Faction = (FactionType)EntityTypes.Instance.GetByName( faction );
-				intellect.ControlledObject = unit;
-			}
-			return unit;
-		}
-
 		static InfluenceType Influence( string name )
 		{
 			return (InfluenceType)EntityTypes.Instance.GetByName( name );
@@ -34,8 +20,8 @@ namespace GameEntities.Tests
 		public void SpellAddInfluenceCostsStunsAndRecovers()
 		{
 			TestWorld.Start( withMap: true );
-			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
-			Unit target = Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			MagicianUnit magician = TestWorld.Unit<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Unit target = TestWorld.Unit<Unit>( "Trooper", "AI", "BadFaction", 5 );
 			Spell spell = magician.Spells[ 0 ];
 			spell.SetTarget( target );
 			Assert.True( spell.Perform() );
@@ -56,8 +42,8 @@ namespace GameEntities.Tests
 		public void SpellOnTargetActsOnEnemiesOnly()
 		{
 			TestWorld.Start( withMap: true );
-			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
-			Unit target = Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			MagicianUnit magician = TestWorld.Unit<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Unit target = TestWorld.Unit<Unit>( "Trooper", "AI", "BadFaction", 5 );
 			var descriptor = new ContextSensitiveActionDescriptor { MapObject = target };
 			magician.Spells[ 0 ].FillContextSensitiveActionDescriptor( ref descriptor, ContextSensitiveActionDescriptor.ContextIDValue.OwnFaction );
 			Assert.Null( descriptor.ActionOnMapObject );
@@ -70,7 +56,7 @@ namespace GameEntities.Tests
 		public void SpellSpawnSummonsToRallyAndPaysBack()
 		{
 			TestWorld.Start( withMap: true );
-			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			MagicianUnit magician = TestWorld.Unit<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
 			MapObject rally = (MapObject)TestWorld.Create( "RallyPoint", null );
 			rally.Position = new Vec3( 3, 10, 0 );
 			Spell spell = magician.Spells[ 1 ];
@@ -90,8 +76,8 @@ namespace GameEntities.Tests
 		public void BreakSpellAbortsCasting()
 		{
 			TestWorld.Start( withMap: true );
-			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
-			Unit target = Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			MagicianUnit magician = TestWorld.Unit<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Unit target = TestWorld.Unit<Unit>( "Trooper", "AI", "BadFaction", 5 );
 			magician.Spells[ 0 ].SetTarget( target );
 			magician.Spells[ 0 ].Perform();
 			Entities.Instance.Tick( 0.2f );
@@ -107,12 +93,12 @@ namespace GameEntities.Tests
 		public void StunHoldsAttackerAndNeedsAI()
 		{
 			TestWorld.Start( withMap: true );
-			ArmedUnit attacker = Create<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 );
-			Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			ArmedUnit attacker = TestWorld.Unit<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 );
+			TestWorld.Unit<Unit>( "Trooper", "AI", "BadFaction", 5 );
 			Assert.True( GameEntities.Influence.Add( Spell.StunInfluence, attacker, 1, null ) != null );
 			Entities.Instance.Tick( 0.5f );
 			Assert.Empty( Map.Instance.Children.OfType<Bullet>() );
-			Unit free = Create<Unit>( "Trooper", null, null, 9 );
+			Unit free = TestWorld.Unit<Unit>( "Trooper", null, null, 9 );
 			Assert.True( GameEntities.Influence.Add( Spell.StunInfluence, free, 1, null ).IsSetDeleted );
 		}
 
@@ -120,7 +106,7 @@ namespace GameEntities.Tests
 		public void RegenerationAddsShareEachTick()
 		{
 			TestWorld.Start( withMap: true );
-			Unit unit = Create<Unit>( "Trooper", "AI", "GoodFaction", 0 );
+			Unit unit = TestWorld.Unit<Unit>( "Trooper", "AI", "GoodFaction", 0 );
 			unit.Life = 20;
 			GameEntities.Influence.Add( Influence( "Regeneration" ), unit, 1, null );
 			Entities.Instance.Tick( 0.5f );
@@ -135,9 +121,9 @@ namespace GameEntities.Tests
 			TestWorld.Start( withMap: true );
 			( (ResourceablePropertyType)EntityTypes.Instance.GetByName( "Health" ) ).Property = ResourceablePropertyType.PropertyValue.LifeTime;
 			( (DynamicType)EntityTypes.Instance.GetByName( "Magician" ) ).LifeTime = 40;
-			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			MagicianUnit magician = TestWorld.Unit<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
 			Spell spell = magician.Spells[ 0 ];
-			spell.SetTarget( Create<Unit>( "Trooper", "AI", "BadFaction", 5 ) );
+			spell.SetTarget( TestWorld.Unit<Unit>( "Trooper", "AI", "BadFaction", 5 ) );
 			Assert.True( spell.Perform() );
 			Assert.Equal( 100, magician.Life );
 			Entities.Instance.Tick( 11 );
@@ -151,7 +137,7 @@ namespace GameEntities.Tests
 			var type = (MagicianUnitType)EntityTypes.Instance.GetByName( "Magician" );
 			type.Spells[ 1 ].InUse = false;
 			type.Spells.Insert( 0, new CollectionEditorType.EntityTypeSlotCollectionItem<SpellType>() );
-			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			MagicianUnit magician = TestWorld.Unit<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
 			Assert.Equal( 2, magician.Spells.Count );
 			Assert.False( magician.Spells[ 1 ].Perform() );
 			Assert.True( magician.Spells[ 0 ].Perform() );
@@ -161,7 +147,7 @@ namespace GameEntities.Tests
 		public void InvulnerableLastsUntilTheLastShieldAndNeedsLife()
 		{
 			TestWorld.Start( withMap: true );
-			Unit unit = Create<Unit>( "Trooper", "AI", "GoodFaction", 0 );
+			Unit unit = TestWorld.Unit<Unit>( "Trooper", "AI", "GoodFaction", 0 );
 			GameEntities.Influence.Add( Influence( "Shield" ), unit, 1, null );
 			GameEntities.Influence.Add( Influence( "Shield" ), unit, 2, null );
 			Entities.Instance.Tick( 1.5f );
@@ -178,7 +164,7 @@ namespace GameEntities.Tests
 		public void BlockedGroupIsRemovedAndRefused()
 		{
 			TestWorld.Start( withMap: true );
-			Unit unit = Create<Unit>( "Trooper", "AI", "GoodFaction", 0 );
+			Unit unit = TestWorld.Unit<Unit>( "Trooper", "AI", "GoodFaction", 0 );
 			GameEntities.Influence.Add( Influence( "Shield" ), unit, 10, null );
 			GameEntities.Influence.Add( Influence( "Ward" ), unit, 10, null );
 			Entities.Instance.Tick( 0.1f );

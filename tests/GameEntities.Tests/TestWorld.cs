@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using Engine.EntitySystem;
 using Engine.MapSystem;
+using Engine.MathEx;
 using Xunit;
 
 [assembly: CollectionBehavior( DisableTestParallelization = true )]
@@ -36,6 +38,43 @@ namespace GameEntities.Tests
 				entity.Name = name;
 			entity.PostCreate();
 			return entity;
+		}
+
+		// A unit of the type at ( x 0 0 ), controlled by an intellect of the type ai (if any) of the faction (if any).
+		public static T Unit<T>( string type, string ai, string faction, float x ) where T : Unit
+		{
+			T unit = (T)Entities.Instance.Create( type, Map.Instance );
+			unit.Position = new Vec3( x, 0, 0 );
+			unit.PostCreate();
+			if( ai != null )
+				Control( unit, ai, faction );
+			return unit;
+		}
+
+		public static Intellect Control( Unit unit, string ai, string faction )
+		{
+			Intellect intellect = (Intellect)Create( ai, null );
+			if( faction != null )
+				intellect.Faction = (FactionType)EntityTypes.Instance.GetByName( faction );
+			intellect.ControlledObject = unit;
+			return intellect;
+		}
+
+		// What the action writes to the console.
+		public static string Output( Action action )
+		{
+			var output = new StringWriter();
+			TextWriter old = Console.Out;
+			Console.SetOut( output );
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Console.SetOut( old );
+			}
+			return output.ToString();
 		}
 	}
 }

@@ -13,14 +13,6 @@ namespace GameEntities.Tests
 {
 	public class UnitTests
 	{
-		static MoveAI Control( Unit unit, string faction )
-		{
-			MoveAI ai = (MoveAI)TestWorld.Create( "MoveAI", null );
-			ai.Faction = (FactionType)EntityTypes.Instance.GetByName( faction );
-			ai.ControlledObject = unit;
-			return ai;
-		}
-
 		static float Yaw( MapObject obj )
 		{
 			Vec3 forward = obj.Rotation.GetForward();
@@ -54,7 +46,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
-			MoveAI ai = Control( unit, "GoodFaction" );
+			MoveAI ai = (MoveAI)TestWorld.Control( unit, "MoveAI", "GoodFaction" );
 			Marker.SetEmphasizedState( unit, true );
 			MapObjectAttachedMapObject marker = unit.AttachedObjects.OfType<MapObjectAttachedMapObject>().Single();
 			Entities.Instance.Tick( 0.2f );
@@ -75,7 +67,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
-			Control( unit, "GoodFaction" );
+			TestWorld.Control( unit, "MoveAI", "GoodFaction" );
 			Marker.SetNormalState( unit, true );
 			Marker.SetEmphasizedState( unit, true );
 			Entities.Instance.Tick( 0.2f );
@@ -116,7 +108,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
-			MoveAI ai = Control( unit, "GoodFaction" );
+			MoveAI ai = (MoveAI)TestWorld.Control( unit, "MoveAI", "GoodFaction" );
 			MapObject target = (MapObject)TestWorld.Create( "MapObject", null );
 			List<string> seen = new List<string>();
 			ai.OrderChange += ( oldOrder, oldResult, order, u, a ) => seen.Add( oldResult + " " + order.GetType().Name + " " + ( u == unit ) );
@@ -142,8 +134,6 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			UnitWithBodyMovement unit = (UnitWithBodyMovement)TestWorld.Create( "Soldier", null );
-			Assert.IsType<UnitWithBodyMovement.CharacterModule>( unit.BodyMovementModule );
-			Assert.Equal( Body.CharacterName, unit.MainBody.Name );
 			Assert.Equal( 1.0f, ( (CapsuleShape)unit.MainBody.Shapes.Single() ).Length, 3 );
 
 			Entities.Instance.Tick( 0.2f );

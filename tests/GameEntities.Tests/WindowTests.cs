@@ -1,8 +1,6 @@
-using System.IO;
 using System.Linq;
 using Engine;
 using Engine.EntitySystem;
-using Engine.FileSystem;
 using Engine.MathEx;
 using Engine.Renderer;
 using Engine.SoundSystem;
@@ -41,13 +39,11 @@ namespace GameEntities.Tests
 		public void CreditsFadeInRollToTheEndShowFinalTextsAndCloseOnEscape()
 		{
 			TestWorld.Start( withMap: true );
-			File.WriteAllLines( Path.Combine( VirtualFileSystem.ExecutableDirectoryPath, "credits.txt" ),
-				new[] { "<C><B>The End", "<L><M>Made with care", "<R><S>Thanks" } );
 			CreditsWindow credits = new CreditsWindow();
 			Screen.Controls.Add( credits );
 			Control root = (Control)credits.Controls[ 0 ];
 			Control slide = root.Controls[ "masterSlide" ];
-			Assert.Equal( new[] { "The End Center 0.075", "Made with care Left 0.055", "Thanks Right 0.035" },
+			Assert.Equal( new[] { "The End Center 0.075", "Made with care Left 0.035", "Thanks for playing Right 0.035" },
 				slide.Controls.OfType<TextBox>().Skip( 2 ).Select( line => line.Text + " " + line.TextHorizontalAlign + " " + line.Font.Height.ToString( System.Globalization.CultureInfo.InvariantCulture ) ) );
 			Assert.EndsWith( "tomas_verrin_-_the_fear.ogg", SoundWorld.Instance.LastSoundPlayed );
 

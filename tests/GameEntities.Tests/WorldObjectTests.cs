@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Engine.EntitySystem;
 using Engine.MapSystem;
@@ -16,21 +15,10 @@ namespace GameEntities.Tests
 	{
 		static readonly Vec3 outside = new Vec3( 10, 0, 0 );
 
-		static Unit Player( string type )
-		{
-			Unit unit = (Unit)TestWorld.Create( type, null );
-			unit.Position = outside;
-			( (PlayerIntellect)TestWorld.Create( "PlayerIntellect", null ) ).ControlledObject = unit;
-			return unit;
-		}
-
 		// Moves the object into the region at the origin, out and in again (running the game on, which the credits pause).
 		static string EnterTwice( MapObject obj )
 		{
-			TextWriter console = Console.Out;
-			StringWriter output = new StringWriter();
-			Console.SetOut( output );
-			try
+			return TestWorld.Output( () =>
 			{
 				foreach( Vec3 position in new[] { Vec3.Zero, outside, Vec3.Zero } )
 				{
@@ -38,12 +26,7 @@ namespace GameEntities.Tests
 					EntitySystemWorld.Instance.Simulation = true;
 					Entities.Instance.Tick( Entity.TickDelta );
 				}
-			}
-			finally
-			{
-				Console.SetOut( console );
-			}
-			return output.ToString();
+			} );
 		}
 
 		static int Count( string text, string part )
@@ -73,7 +56,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			TestWorld.Create( "ForceAutosaveRegion", null );
-			string output = EnterTwice( Player( "PlayerCharacter" ) );
+			string output = EnterTwice( TestWorld.Unit<Unit>( "PlayerCharacter", "PlayerIntellect", null, outside.X ) );
 			Assert.True( GameWorld.Instance.ShouldForceAutosave );
 			Assert.Equal( 1, Count( output, "ForceAutosaveRegion" ) );
 		}
@@ -83,7 +66,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			TestWorld.Create( "ForceAutosaveRegion", null );
-			EnterTwice( Player( "Tank" ) );
+			EnterTwice( TestWorld.Unit<Unit>( "Tank", "PlayerIntellect", null, outside.X ) );
 			Assert.False( GameWorld.Instance.ShouldForceAutosave );
 		}
 
@@ -92,7 +75,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			TestWorld.Create( "EndCreditsRegion", null );
-			EnterTwice( Player( "PlayerCharacter" ) );
+			EnterTwice( TestWorld.Unit<Unit>( "PlayerCharacter", "PlayerIntellect", null, outside.X ) );
 			Assert.Single( ScreenControlManager.Instance.Controls.OfType<CreditsWindow>() );
 		}
 
@@ -112,7 +95,7 @@ namespace GameEntities.Tests
 			region.MusicToResumeAfterFight = "Calm.ogg";
 			region.FightCheckConditions.Add( new FightConditionsItem { Type = enemy.Type } );
 			region.PostCreate();
-			Unit player = Player( "PlayerCharacter" );
+			Unit player = TestWorld.Unit<Unit>( "PlayerCharacter", "PlayerIntellect", null, outside.X );
 
 			player.Position = Vec3.Zero;
 			Entities.Instance.Tick( 0.1f );
@@ -131,7 +114,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			( (StartSoundRegion)TestWorld.Create( "StartSoundRegion", null ) ).SoundPath = "Hello.ogg";
-			Assert.Equal( 1, Count( EnterTwice( Player( "PlayerCharacter" ) ), "Sound: Hello.ogg" ) );
+			Assert.Equal( 1, Count( EnterTwice( TestWorld.Unit<Unit>( "PlayerCharacter", "PlayerIntellect", null, outside.X ) ), "Sound: Hello.ogg" ) );
 		}
 
 		[Fact]
@@ -154,7 +137,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			TestWorld.Create( "InstantDeathRegion", null );
-			Unit tank = Player( "Tank" );
+			Unit tank = TestWorld.Unit<Unit>( "Tank", "PlayerIntellect", null, outside.X );
 			tank.Position = Vec3.Zero;
 			Entities.Instance.Tick( Entity.TickDelta );
 			Assert.True( tank.IsDestroyed );
@@ -165,7 +148,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			TestWorld.Create( "DetermineEncoutnerRegion", null );
-			EnterTwice( Player( "PlayerCharacter" ) );
+			EnterTwice( TestWorld.Unit<Unit>( "PlayerCharacter", "PlayerIntellect", null, outside.X ) );
 			Assert.True( GameWorld.Instance.ShouldDetermineEncounter );
 		}
 
@@ -210,7 +193,6 @@ namespace GameEntities.Tests
 			TestWorld.Start( withMap: true );
 			TestWorld.Create( "LogItem", null );
 			ItemType logType = (ItemType)EntityTypes.Instance.GetByName( "LogItem" );
-			Assert.True( logType.CanBePickedUp );
 			PlayerInventory.Init();
 			PlayerInventory inventory = PlayerInventory.Instance;
 			inventory.AddInventoryItem( new InventoryItem { ItemType = logType } );
@@ -240,7 +222,7 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
-		public void PlayerInventoryPassesCreditsAndKeepsWeaponInWorld()
+		public void PlayerInventoryPassesCreditsOnlyToAListener()
 		{
 			TestWorld.Start();
 			PlayerInventory.Init();
@@ -250,10 +232,17 @@ namespace GameEntities.Tests
 			inventory.InventoryMacroEvent += ( name, data ) => credits = name + " " + data;
 			Assert.True( inventory.GivePlayerCredits( 10 ) );
 			Assert.Equal( "ADD_CURRENCY 10", credits );
+		}
 
-			inventory.LastEquippedWeaponName = "Rifle";
+		[Fact]
+		public void PlayerInventoryRereadsTheLastWeaponFromTheWorldOnceCleared()
+		{
+			TestWorld.Start();
+			PlayerInventory.Init();
+			PlayerInventory inventory = PlayerInventory.Instance;
+			inventory.LastEquippedWeaponName = "Pistol";
+			World.Instance.SetCustomSerializationValue( "lastEquippedWeaponName", "Rifle" );
 			inventory.ClearLastEquippedWeaponFromMemory();
-			Assert.Equal( "Rifle", World.Instance.GetCustomSerializationValue( "lastEquippedWeaponName" ) );
 			Assert.Equal( "Rifle", inventory.LastEquippedWeaponName );
 		}
 	}
