@@ -81,6 +81,9 @@ namespace GameEntities
 			base.OnPostCreate( loaded );
 
 			MotionMap_BlockadePosition = _type.MotionMap_BlockadePosition;
+
+			ScreenControlManager.Instance.RenderUI += Marker_RenderUI;
+			Destroying += Entity_Destroying;
 		}
 
 

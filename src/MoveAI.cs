@@ -151,7 +151,9 @@ namespace GameEntities
 
 				Vec2 offset = destination.ToVec2() - unit.Position.ToVec2();
 				float distance = (float)Math.Sqrt( offset.LengthSqr() );
-				float step = unit.Type.MaxVelocity * Entity.TickDelta;
+				// A body-movement unit's type holds its speed in its module's properties.
+				UnitWithBodyMovementType bodyType = unit.Type as UnitWithBodyMovementType;
+				float step = ( bodyType != null ? bodyType.BodyMovementModuleProperties.MaxVelocity : unit.Type.MaxVelocity ) * Entity.TickDelta;
 				if( distance <= step )
 				{
 					unit.Position = new Vec3( destination.X, destination.Y, unit.Position.Z );
@@ -159,8 +161,8 @@ namespace GameEntities
 					parent.Order = null;
 					return;
 				}
-				unit.Position += new Vec3( offset.X, offset.Y, 0 ) * ( step / distance );
 				unit.SetTurnToPosition( new Vec3( destination.X, destination.Y, unit.Position.Z ) );
+				unit.Position += new Vec3( offset.X, offset.Y, 0 ) * ( step / distance );
 			}
 
 			public static bool IsInRange( MapObject mapObject, Vec2 position, float radius, MoveAI ai )

@@ -70,7 +70,7 @@ namespace GameEntities
 		public void SetTurnToPosition( Vec3 pos )
 		{
 			OnSetTurnToPosition( pos );
-			SetTurnToPositionWithRotation( Quat.FromDirectionZAxisUp( pos - Position ), pos );
+			Rotation = SetTurnToPositionWithRotation( Quat.FromDirectionZAxisUp( pos - Position ), pos );
 		}
 
 		public virtual void OnSetTurnToPosition( Vec3 pos )

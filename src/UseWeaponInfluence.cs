@@ -65,9 +65,13 @@ namespace GameEntities
                 return;
 
             // check for the same entity already exist
+            // (it ends at once, giving back the unit's slots and weapon before this one takes its place)
             foreach( var child in Parent.Children )
                 if( child != this && child is UseWeaponInfluence && !child.IsSetDeleted )
+                {
+                    ( (UseWeaponInfluence)child ).EndUse();
                     child.SetShouldDelete();
+                }
 
             var armedUnit = (ArmedUnit)Parent;
 
@@ -115,8 +119,17 @@ namespace GameEntities
 
         protected override void OnDestroy()
         {
+            EndUse();
+            base.OnDestroy();
+        }
+
+        /// <summary>
+        /// Gives back the unit's slots and weapon, once: at the end or when a newer influence replaces this one.
+        /// </summary>
+        void EndUse()
+        {
             ArmedUnit armedUnit = Parent as ArmedUnit;
-            if( armedUnit != null && !armedUnit.IsSetDeleted )
+            if( armedUnit != null && !armedUnit.IsSetDeleted && lockedWeapons != null )
             {
                 //remove the added weapon slot
                 armedUnit.SetActiveWeapon( -1 );
@@ -135,9 +148,8 @@ namespace GameEntities
                 else
                     armedUnit.SetActiveWeapon( -1 );
                 UserDataBlock<SheathedWeapon>.Remove( Parent );
+                lockedWeapons = null;
             }
-
-            base.OnDestroy();
         }
     }
 }

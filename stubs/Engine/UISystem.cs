@@ -329,8 +329,11 @@ namespace Engine.UISystem
 				DoMouseMove();
 			}
 			DoTick( delta );
-			DoRenderUI( new GuiRenderer() );
+			DoRenderUI( LastRenderer = new GuiRenderer() );
 		}
+
+		// The renderer of the last frame drawn, with the quads asked for in it.
+		public GuiRenderer LastRenderer { get; private set; }
 	}
 
 	// Builds controls from a .gui file under Data/: a "control CLASS" block with name, position and size
@@ -373,11 +376,11 @@ namespace Engine.Renderer
 	// Records the quads asked for; draws nothing.
 	public class GuiRenderer
 	{
-		public List<Rect> Quads { get; } = new List<Rect>();
+		public List<KeyValuePair<Rect, ColorValue>> Quads { get; } = new List<KeyValuePair<Rect, ColorValue>>();
 
 		public void AddQuad( Rect rectangle, ColorValue color )
 		{
-			Quads.Add( rectangle );
+			Quads.Add( new KeyValuePair<Rect, ColorValue>( rectangle, color ) );
 		}
 	}
 }
