@@ -108,6 +108,20 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void UnitsFaceWhereTheyFireAndWhereTheyGo()
+		{
+			TestWorld.Start( withMap: true );
+			ArmedUnit attacker = Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
+			Unit( "Trooper", "AI", "BadFaction", -10 );
+			ArmedUnit walker = Unit( "Trooper", "MoveAI", "GoodFaction", 1 );
+			( (MoveAI)walker.Intellect ).Order = new MoveAI.MoveOrder( new Vec3( 4, 4, 0 ) );
+			Entities.Instance.Tick( 3 );
+			Assert.True( attacker.Rotation.GetForward().X < -0.99f );
+			Assert.Equal( new Vec3( 4, 4, 0 ), walker.Position );
+			Assert.Equal( 0.8f, walker.Rotation.GetForward().Y, 3 );
+		}
+
+		[Fact]
 		public void UseWeaponInfluenceLendsWeaponForItsTime()
 		{
 			TestWorld.Start( withMap: true );
@@ -117,6 +131,22 @@ namespace GameEntities.Tests
 			Assert.True( unit.WeaponTryFire( false, null ) );
 			Entities.Instance.Tick( 0.1f );
 			Assert.False( unit.WeaponTryFire( false, null ) );
+			Entities.Instance.Tick( 1 );
+			Assert.Equal( "Rifle", unit.ActiveWeapon.Type.Name );
+			Assert.Single( unit.Weapons );
+		}
+
+		[Fact]
+		public void SecondUseWeaponInfluenceReplacesTheFirst()
+		{
+			TestWorld.Start( withMap: true );
+			ArmedUnit unit = Unit( "Trooper", "AI", "GoodFaction", 0 );
+			InfluenceType type = (InfluenceType)EntityTypes.Instance.GetByName( "UseLauncher" );
+			Influence.Add( type, unit, 1.5f, null );
+			Entities.Instance.Tick( 1 );
+			Influence.Add( type, unit, 1.5f, null );
+			Entities.Instance.Tick( 1 );
+			Assert.Equal( "Launcher", unit.ActiveWeapon.Type.Name );
 			Entities.Instance.Tick( 1 );
 			Assert.Equal( "Rifle", unit.ActiveWeapon.Type.Name );
 			Assert.Single( unit.Weapons );

@@ -7,6 +7,7 @@ using Engine.MapSystem;
 using Engine.MathEx;
 using Engine.PhysicsSystem;
 using Engine.Renderer;
+using Engine.UISystem;
 using Xunit;
 
 namespace GameEntities.Tests
@@ -152,6 +153,41 @@ namespace GameEntities.Tests
 			Assert.InRange( Yaw( unit ), 45, 51 );
 			Entities.Instance.Tick( 1 );
 			Assert.Equal( 90, Yaw( unit ), 1 );
+		}
+
+		[Fact]
+		public void SoldierWalksToItsPointAtItsModuleSpeed()
+		{
+			TestWorld.Start( withMap: true );
+			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
+			MoveAI ai = Control( unit, "GoodFaction" );
+			OrderableAI.GeneralOrder.ResultValue result = OrderableAI.GeneralOrder.ResultValue.Aborted;
+			ai.OrderChange += ( old, oldResult, order, u, a ) => result = oldResult;
+			ai.Order = new MoveAI.MoveOrder( new Vec3( 0, -10, 0 ) );
+			Entities.Instance.Tick( 1 );
+			Assert.Equal( -5, unit.Position.Y, 3 );
+			Entities.Instance.Tick( 1.1f );
+			Assert.Equal( new Vec3( 0, -10, 0 ), unit.Position );
+			Assert.Equal( OrderableAI.GeneralOrder.ResultValue.Accomplished, result );
+		}
+
+		[Fact]
+		public void HealthBarShowsLifeLeftInFactionColourTillDestroyed()
+		{
+			TestWorld.Start( withMap: true );
+			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
+			Control( unit, "GoodFaction" );
+			unit.Life = 50;
+			Entities.Instance.Tick( Entity.TickDelta );
+			List<KeyValuePair<Rect, ColorValue>> quads = ScreenControlManager.Instance.LastRenderer.Quads;
+			Assert.Equal( 3, quads.Count );
+			Assert.Equal( quads[ 1 ].Key.Right - quads[ 1 ].Key.Left, 2 * ( quads[ 2 ].Key.Right - quads[ 2 ].Key.Left ), 3 );
+			Assert.Equal( new ColorValue( 0, 1, 0 ), quads[ 2 ].Value );
+
+			Marker.SetEmphasizedState( unit, true );
+			unit.Die();
+			Entities.Instance.Tick( 0.1f );
+			Assert.Empty( ScreenControlManager.Instance.LastRenderer.Quads );
 		}
 
 		[Fact]
