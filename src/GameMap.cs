@@ -49,6 +49,8 @@ namespace GameEntities
 			base.OnCreate();
 			// The map plays by the settings of the world's type.
 			Settings = ( (GameWorldType)EntitySystemWorld.Instance.DefaultWorldType ).Settings;
+			// The map's clock starts with the map: Simulation.TickTime takes its baseline at its first reading on a map.
+			_ = Simulation.TickTime;
 		}
 
 		public IList<string> ScreenMessages

@@ -110,7 +110,8 @@ namespace GameEntities
 		{
 			base.OnTick();
 
-			if( remainingTime <= TickDelta )
+			//the last tick is the one that leaves less than half a tick: the float countdown drifts off TickDelta's multiples
+			if( remainingTime < TickDelta * 1.5f )
 				SetShouldDelete();
 		}
 	}

@@ -53,6 +53,22 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void InstantSpellCastAfterTheMapStartsLands()
+		{
+			TestWorld.Start( withMap: true );
+			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Unit target = Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			Spell spell = magician.Spells[ 0 ];
+			spell.Type.CreationTime = 0;
+			Entities.Instance.Tick( 0.1f );
+			spell.SetTarget( target );
+			Assert.True( spell.Perform() );
+			Entities.Instance.Tick( 0.1f );
+			Assert.True( target.IsConditionsAllSet( Invulnerable ) );
+			Assert.Null( magician.ActiveSpell );
+		}
+
+		[Fact]
 		public void SpellOnTargetActsOnEnemiesOnly()
 		{
 			TestWorld.Start( withMap: true );
@@ -122,10 +138,10 @@ namespace GameEntities.Tests
 			TestWorld.Start( withMap: true );
 			Unit unit = Create<Unit>( "Trooper", "AI", "GoodFaction", 0 );
 			unit.Life = 20;
-			GameEntities.Influence.Add( Influence( "Regeneration" ), unit, 1, null );
-			Entities.Instance.Tick( 0.5f );
-			Assert.InRange( unit.Life, 40, 50 );
+			GameEntities.Influence.Add( Influence( "Regeneration" ), unit, 2, null );
 			Entities.Instance.Tick( 1 );
+			Assert.InRange( unit.Life, 40, 50 );
+			Entities.Instance.Tick( 1.5f );
 			Assert.InRange( unit.Life, 69.9f, 70.1f );
 		}
 
