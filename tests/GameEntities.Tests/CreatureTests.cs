@@ -23,8 +23,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			eSimple simple = Create<eSimple>( "eLove" );
-			simple.MaxAge = 1;
-			Ticks( 29 );
+			Ticks( 89 );
 			Assert.False( simple.IsDestroyed );
 			Ticks( 2 );
 			Assert.True( simple.IsDestroyed );
