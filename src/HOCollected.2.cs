@@ -1312,8 +1312,8 @@ namespace GameEntities
                 }
                 if (animationEnded)
                 {
-                    animFinished();
                     this.currentAnimationState.Clear();
+                    animFinished();
                 }
 
                 animTime += TickDelta;

@@ -106,7 +106,7 @@ static class Host
 				object target = Find( w[ 1 ] );
 				EventInfo info = target.GetType().GetEvent( w[ 2 ] );
 				ParameterExpression[] ps = info.EventHandlerType.GetMethod( "Invoke" ).GetParameters().Select( p => Expression.Parameter( p.ParameterType ) ).ToArray();
-				Expression call = Expression.Call( typeof( Host ).GetMethod( "Raised", BindingFlags.NonPublic | BindingFlags.Static ), Expression.Constant( w[ 1 ] + "." + w[ 2 ] ),
+				Expression call = Expression.Call( typeof( Host ).GetMethod( "Raised", BindingFlags.NonPublic | BindingFlags.Static ), Expression.Constant( w[ 1 ] + "." + w[ 2 ] ), Expression.Constant( w.Skip( 3 ).ToArray() ),
 					Expression.NewArrayInit( typeof( object ), ps.Select( p => Expression.Convert( p, typeof( object ) ) ) ) );
 				info.AddEventHandler( target, Expression.Lambda( info.EventHandlerType, call, ps ).Compile() );
 				break;
@@ -212,9 +212,11 @@ static class Host
 		return TypeDescriptor.GetConverter( type ).ConvertFromInvariantString( text );
 	}
 
-	static void Raised( string name, object[] args )
+	static void Raised( string name, string[] command, object[] args )
 	{
 		Console.WriteLine( name + "( " + string.Join( ", ", args.Select( Show ) ) + " )" );
+		if( command.Length > 0 )
+			Run( command );
 	}
 
 	static string Show( object value )

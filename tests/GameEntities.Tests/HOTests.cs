@@ -136,14 +136,14 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
-		public void AnimationFinishedIsRaisedOnce()
+		public void AnimationFinishedIsRaisedOnceAndCanChain()
 		{
 			HOCollected item = Create();
 			Assert.True( item.SetAnimation( "Open", false ) );
 			int finished = 0;
-			item.AnimFinished += e => finished++;
-			Entities.Instance.Tick( 2 );
-			Assert.Equal( 1, finished );
+			item.AnimFinished += e => { if( finished++ == 0 ) item.SetAnimation( "Open", false ); };
+			Entities.Instance.Tick( 3 );
+			Assert.Equal( 2, finished );
 		}
 
 		[Fact]
