@@ -28,20 +28,20 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			HOCrane crane = Make<HOCrane>( "HOCrane", "Krane", 0, 0, 0 );
-			Make<HOGear>( "HOGear", "low", 7, 0, -0.5f ).IsMagnetic = true;
-			HOGear gear = Make<HOGear>( "HOGear", "gear", 7, 0, 0.5f );
+			Make<HOGear>( "HOGear", "low", 0, 7, -0.5f ).IsMagnetic = true;
+			HOGear gear = Make<HOGear>( "HOGear", "gear", 0, 7, 0.5f );
 			gear.IsMagnetic = true;
 
 			Assert.True( crane.ToggleMagnit() );
 			Entities.Instance.Tick( 1.5f );
 			Assert.True( crane.IsMagnetedAttached );
-			AssertNear( new Vec3( 7, 0, 8.5f ), gear.Position );
+			AssertNear( new Vec3( 0, 7, 8.5f ), gear.Position );
 
 			crane.SetHorizontalValue( 90 );
 			Entities.Instance.Tick( 0.04f );
-			AssertNear( new Vec3( 0, -7, 8.5f ), gear.Position );
+			AssertNear( new Vec3( 7, 0, 8.5f ), gear.Position );
 
-			Make<HOGear>( "HOGear", "other", 0, -7, 7.6f );
+			Make<HOGear>( "HOGear", "other", 7, 0, 7.6f );
 			Entities.Instance.Tick( 0.5f );
 			Assert.False( crane.IsMagnetedAttached );
 			Assert.True( gear.Position.Z < 8 );
@@ -52,21 +52,21 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			HOCrane crane = Make<HOCrane>( "HOCrane", "Krane", 0, 0, 0 );
-			crane.SetVerticalValue( 2 );
+			crane.SetVerticalValue( -2 );
 			crane.SetHorizontalValue( 90 );
-			AssertNear( new Vec3( 2, -7, 9.5f ), crane.GetAttachedMeshByAlias( "Magnit" ).Body.Position );
+			AssertNear( new Vec3( 5, 0, 9.5f ), crane.GetAttachedMeshByAlias( "Magnit" ).Body.Position );
 		}
 
 		[Fact]
 		public void CranePullsTheNamedObjectAndDropsItOnTheSecondToggle()
 		{
 			TestWorld.Start( withMap: true );
-			HOCollected named = Make<HOCollected>( "HOGear", "named", 3, 0, 0.5f );
+			HOCollected named = Make<HOCollected>( "HOGear", "named", 0, 3, 0.5f );
 			HOCrane crane = Make<HOCrane>( "HOCrane", "Krane", 0, 0, 0 );
 			crane.MagnetedObjectName = "named";
 			Assert.True( crane.ToggleMagnit() );
 			Entities.Instance.Tick( 1.5f );
-			AssertNear( new Vec3( 7, 0, 8.5f ), named.Position );
+			AssertNear( new Vec3( 0, 7, 8.5f ), named.Position );
 			Assert.False( crane.ToggleMagnit() );
 			Entities.Instance.Tick( 0.5f );
 			Assert.False( crane.IsMagnetedAttached );
