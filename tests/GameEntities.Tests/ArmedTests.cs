@@ -100,9 +100,9 @@ namespace GameEntities.Tests
 		public void UnitsFaceWhereTheyFireAndWhereTheyGo()
 		{
 			TestWorld.Start( withMap: true );
-			ArmedUnit attacker = Unit( "Trooper", "AttackAI", "GoodFaction", 0 );
-			Unit( "Trooper", "AI", "BadFaction", -10 );
-			ArmedUnit walker = Unit( "Trooper", "MoveAI", "GoodFaction", 1 );
+			ArmedUnit attacker = TestWorld.Unit<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 );
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "BadFaction", -10 );
+			ArmedUnit walker = TestWorld.Unit<ArmedUnit>( "Trooper", "MoveAI", "GoodFaction", 1 );
 			( (MoveAI)walker.Intellect ).Order = new MoveAI.MoveOrder( new Vec3( 4, 4, 0 ) );
 			Entities.Instance.Tick( 3 );
 			Assert.True( attacker.Rotation.GetForward().X < -0.99f );
@@ -129,7 +129,7 @@ namespace GameEntities.Tests
 		public void SecondUseWeaponInfluenceReplacesTheFirst()
 		{
 			TestWorld.Start( withMap: true );
-			ArmedUnit unit = Unit( "Trooper", "AI", "GoodFaction", 0 );
+			ArmedUnit unit = TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "GoodFaction", 0 );
 			InfluenceType type = (InfluenceType)EntityTypes.Instance.GetByName( "UseLauncher" );
 			Influence.Add( type, unit, 1.5f, null );
 			Entities.Instance.Tick( 1 );

@@ -150,7 +150,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
-			MoveAI ai = Control( unit, "GoodFaction" );
+			MoveAI ai = (MoveAI)TestWorld.Control( unit, "MoveAI", "GoodFaction" );
 			OrderableAI.GeneralOrder.ResultValue result = OrderableAI.GeneralOrder.ResultValue.Aborted;
 			ai.OrderChange += ( old, oldResult, order, u, a ) => result = oldResult;
 			ai.Order = new MoveAI.MoveOrder( new Vec3( 0, -10, 0 ) );
@@ -166,7 +166,7 @@ namespace GameEntities.Tests
 		{
 			TestWorld.Start( withMap: true );
 			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
-			Control( unit, "GoodFaction" );
+			TestWorld.Control( unit, "MoveAI", "GoodFaction" );
 			unit.Life = 50;
 			Entities.Instance.Tick( Entity.TickDelta );
 			List<KeyValuePair<Rect, ColorValue>> quads = ScreenControlManager.Instance.LastRenderer.Quads;
