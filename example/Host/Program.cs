@@ -114,6 +114,18 @@ static class Host
 		case "tick":
 			Entities.Instance.Tick( float.Parse( w[ 1 ] ) );
 			break;
+		case "reload":
+			{
+				Entity saved = (Entity)Find( w[ 1 ] ), loaded;
+				Engine.Utils.TextBlock block = new Engine.Utils.TextBlock();
+				saved.Save( block );
+				saved.SetDeleted();
+				Entities.Instance.DeleteEntitiesMarkedForDeletion();
+				( loaded = Entities.Instance.Create( saved.Type, saved.Parent ) ).Name = saved.Name;
+				loaded.Load( block );
+				loaded.PostCreate( true );
+				break;
+			}
 		case "print":
 			{
 				object target = Find( w[ 1 ], false );

@@ -81,6 +81,7 @@ namespace Engine.EntitySystem
 
 		public void PostCreate( bool loaded )
 		{
+			OnPreloadResources();
 			postCreated = true;
 			OnPostCreate( loaded );
 			OnPostCreate2( loaded );
@@ -94,7 +95,7 @@ namespace Engine.EntitySystem
 				Tick( this );
 		}
 
-		internal bool Ticking { get { return ( timer || Tick != null ) && postCreated && !destroyed; } }
+		internal bool Ticking { get { return ( timer || Tick != null ) && postCreated && !setDeleted && !destroyed; } }
 
 		internal void DoDestroy()
 		{
@@ -187,8 +188,9 @@ namespace Engine.EntitySystem
 			FieldSerializer.Save( this, block, typeof( Entity ) );
 		}
 
-		internal bool Load( TextBlock block ) { return OnLoad( block ); }
-		internal void Save( TextBlock block ) { OnSave( block ); }
+		// A map save and load: the entity's own state into a block, and back into a new entity before its post-create.
+		public bool Load( TextBlock block ) { return OnLoad( block ); }
+		public void Save( TextBlock block ) { OnSave( block ); }
 
 		public override string ToString()
 		{
@@ -228,7 +230,7 @@ namespace Engine.EntitySystem
 		protected virtual void OnPreloadResources() { }
 
 		internal bool Load( TextBlock block ) { return FieldSerializer.Load( this, block, typeof( EntityType ) ) && OnLoad( block ); }
-		internal void Loaded() { OnLoaded(); }
+		internal void Loaded() { OnLoaded(); OnPreloadResources(); }
 
 		public override string ToString()
 		{
@@ -497,7 +499,7 @@ namespace Engine.EntitySystem
 			}
 		}
 
-		internal void DeleteEntitiesMarkedForDeletion()
+		public void DeleteEntitiesMarkedForDeletion()
 		{
 			foreach( Entity entity in entities.ToArray() )
 				if( entity.IsSetDeleted && !entity.destroyed )

@@ -354,8 +354,11 @@ namespace Engine.MapSystem
 		[TypeField]
 		MapObjectType _type = null;
 
+		[FieldSerialize( "position" )]
 		Vec3 position;
+		[FieldSerialize( "rotation" )]
 		Quat rotation = Quat.Identity;
+		[FieldSerialize( "scale" )]
 		Vec3 scale = new Vec3( 1, 1, 1 );
 		List<MapObjectAttachedObject> attachedObjects = new List<MapObjectAttachedObject>();
 
@@ -410,6 +413,15 @@ namespace Engine.MapSystem
 			scale = scl;
 			foreach( MapObjectAttachedObject attachedObject in attachedObjects.ToArray() )
 				attachedObject.Update();
+			// Bodies that no mesh carries keep their place in the model (its declaration) as the object moves.
+			for( int n = 0; PhysicsModel != null && n < PhysicsModel.Bodies.Length; n++ )
+			{
+				Body body = PhysicsModel.Bodies[ n ];
+				if( attachedObjects.OfType<MapObjectAttachedMesh>().Any( m => m.Body == body ) )
+					continue;
+				body.Position = pos + ( PhysicsModel.ModelDeclaration.Bodies[ n ].Position * scl ) * rot;
+				body.Rotation = rot * PhysicsModel.ModelDeclaration.Bodies[ n ].Rotation;
+			}
 		}
 
 		public void Attach( MapObjectAttachedObject attachedObject )
