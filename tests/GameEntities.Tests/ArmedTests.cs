@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Engine.EntitySystem;
 using Engine.MapSystem;
@@ -89,6 +90,33 @@ namespace GameEntities.Tests
 			enemy.Die();
 			Entities.Instance.Tick( 6 );
 			Assert.Equal( new Vec3( 0, 10, 0 ), attacker.Position );
+		}
+
+		[Fact]
+		public void DeletedAttackAIRaisesNoTargetChangeAfterItsNull()
+		{
+			TestWorld.Start( withMap: true );
+			AttackAI ai = (AttackAI)Unit( "Trooper", "AttackAI", "GoodFaction", 0 ).Intellect;
+			Unit( "Trooper", "AI", "BadFaction", 10 );
+			Entities.Instance.Tick( 0.1f );
+			List<MapObject> targets = new List<MapObject>();
+			ai.TargetChange += ( target, weapon, mode, unit, a ) => targets.Add( target );
+			ai.SetShouldDelete();
+			Entities.Instance.Tick( 0.1f );
+			Assert.Equal( new MapObject[] { null }, targets );
+		}
+
+		[Fact]
+		public void BulletStopsAtMovedSoldierNotWhereItWas()
+		{
+			TestWorld.Start( withMap: true );
+			( (MapObject)TestWorld.Create( "Soldier", null ) ).Position = new Vec3( 0, 5, 0 );
+			Bullet[] bullets = { (Bullet)TestWorld.Create( "RifleBullet", null ), (Bullet)TestWorld.Create( "RifleBullet", null ) };
+			bullets[ 0 ].Position = new Vec3( -6, 5, 0 );
+			bullets[ 1 ].Position = new Vec3( -6, 0, 0 );
+			Entities.Instance.Tick( 0.5f );
+			Assert.True( bullets[ 0 ].IsDestroyed );
+			Assert.Equal( 4, bullets[ 1 ].Position.X, 3 );
 		}
 
 		[Fact]

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using Engine.EntitySystem;
 using Engine.MapSystem;
 using Engine.MathEx;
@@ -199,17 +198,22 @@ namespace GameEntities.Tests
 			Assert.Equal( (int)HealthStatuses.Fixed, saw.Status );
 		}
 
+		// As the host's reload: saved as a map save does, destroyed, made again from the block and post-created as loaded.
 		[Fact]
-		public void SaveAndLoadKeepAttachedPartsVisibility()
+		public void ReloadKeepsHiddenPartsAndStatus()
 		{
 			HOCollected item = Create();
 			item.AttachedObjects[ 0 ].Visible = false;
+			item.Status = 3;
 			var block = new TextBlock();
-			Invoke( item, "OnSave", block );
-			HOCollected loaded = (HOCollected)Entities.Instance.Create( "HOCollected", Map.Instance );
-			Invoke( loaded, "OnLoad", block );
+			item.Save( block );
+			item.SetDeleted();
+			Entities.Instance.DeleteEntitiesMarkedForDeletion();
+			HOCollected loaded = (HOCollected)Entities.Instance.Create( item.Type, item.Parent );
+			loaded.Load( block );
 			loaded.PostCreate( true );
 			Assert.False( loaded.AttachedObjects.Single( a => a.Alias == "Body" ).Visible );
+			Assert.Equal( 3, loaded.Status );
 		}
 
 		[Fact]
@@ -297,11 +301,6 @@ namespace GameEntities.Tests
 			saw.Status = (int)HealthStatuses.Fixed;
 			Entities.Instance.Tick( .1f );
 			Assert.Equal( turned, saw.AttachedObjects[ 0 ].RotationOffset );
-		}
-
-		static void Invoke( object target, string method, params object[] args )
-		{
-			typeof( Entity ).GetMethod( method, BindingFlags.Instance | BindingFlags.NonPublic ).Invoke( target, args );
 		}
 	}
 }

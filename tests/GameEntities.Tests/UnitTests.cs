@@ -166,15 +166,20 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
-		public void AircraftModuleRisesToFlyHeight()
+		public void AircraftModuleRisesToFlyHeightOverTheGround()
 		{
 			TestWorld.Start( withMap: true );
-			UnitWithBodyMovement unit = (UnitWithBodyMovement)TestWorld.Create( "Flyer", null );
+			MapObject ground = (MapObject)TestWorld.Create( "NoWalkRegion", null );
+			ground.Position = new Vec3( 0, 0, 1 );
+			ground.Scale = new Vec3( 10, 10, 2 );
+			UnitWithBodyMovement unit = (UnitWithBodyMovement)Entities.Instance.Create( "Flyer", Map.Instance );
+			unit.Position = new Vec3( 0, 0, 6 );
+			unit.PostCreate();
 			Assert.IsType<UnitWithBodyMovement.AircraftModule>( unit.BodyMovementModule );
 			Entities.Instance.Tick( Entity.TickDelta );
-			float first = unit.BodyMovementModule.GetGroundHeight( Vec2.Zero );
+			Assert.Equal( 2.1f, unit.BodyMovementModule.GetGroundHeight( Vec2.Zero ), 3 );
 			Entities.Instance.Tick( 2 );
-			Assert.Equal( 2.9f, unit.BodyMovementModule.GetGroundHeight( Vec2.Zero ) - first, 3 );
+			Assert.Equal( 5, unit.BodyMovementModule.GetGroundHeight( Vec2.Zero ), 3 );
 		}
 	}
 }

@@ -135,6 +135,17 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void StartSoundRegionPreloadsItsSoundAsStream()
+		{
+			TestWorld.Start( withMap: true );
+			StartSoundRegion region = (StartSoundRegion)Entities.Instance.Create( "StartSoundRegion", Map.Instance );
+			region.SoundPath = "Hello.ogg";
+			region.PostCreate();
+			object sound = typeof( StartSoundRegion ).GetField( "_sound", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic ).GetValue( region );
+			Assert.Equal( SoundMode.Stream, ( (Sound)sound ).Mode );
+		}
+
+		[Fact]
 		public void TankRammerDeletesAIUnitsButNotTanks()
 		{
 			TestWorld.Start( withMap: true );
