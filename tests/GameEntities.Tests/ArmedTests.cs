@@ -85,8 +85,8 @@ namespace GameEntities.Tests
 		public void DeletedAttackAIRaisesNoTargetChangeAfterItsNull()
 		{
 			TestWorld.Start( withMap: true );
-			AttackAI ai = (AttackAI)Unit( "Trooper", "AttackAI", "GoodFaction", 0 ).Intellect;
-			Unit( "Trooper", "AI", "BadFaction", 10 );
+			AttackAI ai = (AttackAI)TestWorld.Unit<ArmedUnit>( "Trooper", "AttackAI", "GoodFaction", 0 ).Intellect;
+			TestWorld.Unit<ArmedUnit>( "Trooper", "AI", "BadFaction", 10 );
 			Entities.Instance.Tick( 0.1f );
 			List<MapObject> targets = new List<MapObject>();
 			ai.TargetChange += ( target, weapon, mode, unit, a ) => targets.Add( target );

@@ -42,8 +42,8 @@ namespace GameEntities.Tests
 		public void InstantSpellCastAfterTheMapStartsLands()
 		{
 			TestWorld.Start( withMap: true );
-			MagicianUnit magician = Create<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
-			Unit target = Create<Unit>( "Trooper", "AI", "BadFaction", 5 );
+			MagicianUnit magician = TestWorld.Unit<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Unit target = TestWorld.Unit<Unit>( "Trooper", "AI", "BadFaction", 5 );
 			Spell spell = magician.Spells[ 0 ];
 			spell.Type.CreationTime = 0;
 			Entities.Instance.Tick( 0.1f );
