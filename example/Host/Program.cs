@@ -77,7 +77,7 @@ static class Host
 			( (MapObject)Find( w[ 1 ] ) ).Attach( new MapObjectAttachedMapObject { MapObject = (MapObject)Find( w[ 2 ] ) } );
 			break;
 		case "new":
-			objects[ w[ 2 ] ] = Activator.CreateInstance( game.GetTypes().First( t => t.Name == w[ 1 ] ) );
+			objects[ w[ 2 ] ] = Activator.CreateInstance( Plain( w[ 1 ] ) );
 			break;
 		case "call":
 			Call( Find( w[ 1 ] ), w[ 2 ], w.Skip( 3 ).ToArray() );
@@ -86,14 +86,11 @@ static class Host
 			Call( Find( w[ 1 ] ), "OnClick", new string[ 0 ] );
 			break;
 		case "window":
-			{
-				Type type = game.GetTypes().First( t => t.Name == w[ 1 ] );
-				if( type.IsAbstract )
-					type = AppDomain.CurrentDomain.DefineDynamicAssembly( new AssemblyName( "HostWindows" ), System.Reflection.Emit.AssemblyBuilderAccess.Run )
-						.DefineDynamicModule( "HostWindows" ).DefineType( type.Name, TypeAttributes.Public, type ).CreateType();
-				Engine.UISystem.ScreenControlManager.Instance.Controls.Add( (Engine.UISystem.Control)Activator.CreateInstance( type ) );
-				break;
-			}
+			Engine.UISystem.ScreenControlManager.Instance.Controls.Add( (Engine.UISystem.Control)Activator.CreateInstance( Plain( w[ 1 ] ) ) );
+			break;
+		case "mouse":
+			Engine.EngineApp.Instance.MousePosition = new Engine.MathEx.Vec2( float.Parse( w[ 1 ] ), float.Parse( w[ 2 ] ) );
+			break;
 		case "key":
 			{
 				Engine.UISystem.EKeys key = (Engine.UISystem.EKeys)Enum.Parse( typeof( Engine.UISystem.EKeys ), w[ 1 ], true );
@@ -131,6 +128,16 @@ static class Host
 		default:
 			throw new Exception( "unknown command '" + w[ 0 ] + "'" );
 		}
+	}
+
+	// A library class; for an abstract one (a window, a handler the game program hands in) a plain subclass of it.
+	static Type Plain( string name )
+	{
+		Type type = game.GetTypes().First( t => t.Name == name );
+		if( type.IsAbstract )
+			type = AppDomain.CurrentDomain.DefineDynamicAssembly( new AssemblyName( "HostSubclasses" ), System.Reflection.Emit.AssemblyBuilderAccess.Run )
+				.DefineDynamicModule( "HostSubclasses" ).DefineType( type.Name, TypeAttributes.Public, type ).CreateType();
+		return type;
 	}
 
 	static void PostCreatePending()
@@ -198,6 +205,8 @@ static class Host
 
 	static object Convert( string text, Type type )
 	{
+		if( text == "null" )
+			return null;
 		if( objects.ContainsKey( text ) && type.IsInstanceOfType( objects[ text ] ) )
 			return objects[ text ];
 		if( typeof( EntityType ).IsAssignableFrom( type ) )
@@ -219,6 +228,11 @@ static class Host
 
 	static string Show( object value )
 	{
+		// The host's own objects by their names; an event's handlers by their objects.
+		if( value != null && objects.ContainsValue( value ) )
+			return objects.First( o => o.Value == value ).Key;
+		if( value is Delegate d )
+			value = d.GetInvocationList().Select( h => h.Target );
 		if( value is Entity e )
 			return e.Name;
 		if( value is System.Collections.IEnumerable list && !( value is string ) )

@@ -601,6 +601,8 @@ namespace Engine.EntitySystem
 			Engine.FileSystem.VirtualFileSystem.ResourceDirectoryPath = dataPath;
 			new EntityTypes( dataPath );
 			new Entities();
+			// The engine loads every type file when the world starts.
+			EntityTypes.Instance.Types.ToList();
 			Instance.DefaultWorldType = (WorldType)EntityTypes.Instance.GetByName( FindWorldClass().Name );
 			Entities.Instance.Create( Instance.DefaultWorldType, null ).PostCreate();
 		}

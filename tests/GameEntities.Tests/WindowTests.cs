@@ -14,7 +14,6 @@ namespace GameEntities.Tests
 	public class WindowTests
 	{
 		class TestMenu : GeneralMenuWindow { }
-		class TipWindow : GeneralWindow { }
 		class GameHandler : GameTypeHandler
 		{
 			public string Seen = "";
@@ -80,24 +79,22 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
-		public void TooltipShowsOverTheNamedControlOfTheWindowClassAndClearsOnMove()
+		public void TooltipTypeFileStartsTheBoxWhichShowsTheControlsTextAndNothingForEmptyText()
 		{
 			TestWorld.Start( withMap: true );
-			GeneralWindow window = OpenGameWindow( new TipWindow() );
-			window.Controls.Add( new Control { Name = "ok", Position = new EControl.ScaleValue( EControl.ScaleType.Screen, new Vec2( 0.4f, 0.4f ) ),
-				Size = new EControl.ScaleValue( EControl.ScaleType.Screen, new Vec2( 0.2f, 0.2f ) ) } );
+			GeneralWindow window = OpenGameWindow( new GeneralWindow() );
+			foreach( string name in new[] { "ok", "cancel" } )
+				window.Controls.Add( new Control { Name = name, Position = new EControl.ScaleValue( EControl.ScaleType.Screen, new Vec2( name == "ok" ? 0.1f : 0.6f, 0.1f ) ),
+					Size = new EControl.ScaleValue( EControl.ScaleType.Screen, new Vec2( 0.2f, 0.2f ) ) } );
 			new GameHandler().SetAttached( null );
-			TooltipType.TooltipWindowCollectionItem item = new TooltipType.TooltipWindowCollectionItem { WindowClass = "TipWindow" };
-			item.Tooltips.Add( new TooltipType.TooltipWindowCollectionItem.TooltipCollectionItem { ID = "ok", Text = "Press OK" } );
-			( (TooltipType)EntityTypes.Instance.GetByName( "Tooltip" ) ).Windows.Add( item );
 
-			EngineApp.Instance.MousePosition = new Vec2( 0.5f, 0.5f );
+			EngineApp.Instance.MousePosition = new Vec2( 0.2f, 0.2f );
 			Entities.Instance.Tick( 0.2f );
 			TooltipBox box = Screen.Controls.OfType<TooltipBox>().Single();
-			Assert.Equal( "Press OK", box.Text );
+			Assert.Equal( "Accept the changes", box.Text );
 			Assert.True( box.Visible );
 
-			EngineApp.Instance.MousePosition = new Vec2( 0.9f, 0.9f );
+			EngineApp.Instance.MousePosition = new Vec2( 0.7f, 0.2f );
 			Entities.Instance.Tick( 0.2f );
 			Assert.Null( box.Text );
 			Assert.False( box.Visible );
