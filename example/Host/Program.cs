@@ -228,8 +228,8 @@ static class Host
 
 	static string Show( object value )
 	{
-		// The host's own objects by their names; an event's handlers by their objects.
-		if( value != null && objects.ContainsValue( value ) )
+		// The host's own objects that only tell their class (e.g. handlers) by their names; an event by its handlers.
+		if( value != null && objects.ContainsValue( value ) && value.ToString() == value.GetType().ToString() )
 			return objects.First( o => o.Value == value ).Key;
 		if( value is Delegate d )
 			value = d.GetInvocationList().Select( h => h.Target );
