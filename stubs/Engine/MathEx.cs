@@ -84,12 +84,14 @@ namespace Engine.MathEx
 		public override string ToString() { return Txt.Join( X, Y ); }
 	}
 
+	[TypeConverter( typeof( MathTextConverter<Vec2i> ) )]
 	public struct Vec2i
 	{
 		public int X, Y;
 
 		public Vec2i( int x, int y ) { X = x; Y = y; }
 
+		public static Vec2i Parse( string text ) { float[] v = Txt.Floats( text, 2 ); return new Vec2i( (int)v[ 0 ], (int)v[ 1 ] ); }
 		public override string ToString() { return X + " " + Y; }
 	}
 
@@ -226,6 +228,7 @@ namespace Engine.MathEx
 	}
 
 	// Degrees: Roll about X, Pitch about Y, Yaw about Z.
+	[TypeConverter( typeof( MathTextConverter<Angles> ) )]
 	public struct Angles
 	{
 		public float Roll, Pitch, Yaw;
@@ -245,6 +248,7 @@ namespace Engine.MathEx
 				Quat.FromAxisAngle( Vec3.XAxis, MathFunctions.DegToRad( Roll ) );
 		}
 
+		public static Angles Parse( string text ) { float[] v = Txt.Floats( text, 3 ); return new Angles( v[ 0 ], v[ 1 ], v[ 2 ] ); }
 		public override string ToString() { return Txt.Join( Roll, Pitch, Yaw ); }
 	}
 
@@ -407,12 +411,14 @@ namespace Engine.MathEx
 		public bool IsContainsPoint( Vec2 p ) { return p.X >= Left && p.X <= Right && p.Y >= Top && p.Y <= Bottom; }
 	}
 
+	[TypeConverter( typeof( MathTextConverter<Range> ) )]
 	public struct Range
 	{
 		public float Minimum, Maximum;
 
 		public Range( float minimum, float maximum ) { Minimum = minimum; Maximum = maximum; }
 
+		public static Range Parse( string text ) { float[] v = Txt.Floats( text, 2 ); return new Range( v[ 0 ], v[ 1 ] ); }
 		public override string ToString() { return Txt.Join( Minimum, Maximum ); }
 	}
 

@@ -318,14 +318,14 @@ namespace Engine.PhysicsSystem
 		public void SetForceDebugRenderColor( ColorValue color ) { }
 		public void ResetForceDebugRenderColor() { }
 
-		// Nearest first; Direction's length is the reach of the ray. Only shapes of the contact group, or all for CastOnlyContact.
+		// Nearest first; Direction's length is the reach of the ray. Shapes of the contact group or of none (0), or all for CastOnlyContact.
 		public RayCastResult[] RayCastPiercing( Ray ray, int contactGroup )
 		{
 			List<RayCastResult> results = new List<RayCastResult>();
 			float length = ray.Direction.Length();
 			foreach( Body body in bodies )
 			{
-				foreach( Shape shape in body.Shapes.FindAll( s => contactGroup == (int)ContactGroup.CastOnlyContact || s.ContactGroup == contactGroup ) )
+				foreach( Shape shape in body.Shapes.FindAll( s => contactGroup == (int)ContactGroup.CastOnlyContact || s.ContactGroup == 0 || s.ContactGroup == contactGroup ) )
 				{
 					float scale;
 					Bounds b = shape.GetGlobalBounds();

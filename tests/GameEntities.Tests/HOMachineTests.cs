@@ -87,6 +87,8 @@ namespace GameEntities.Tests
 			Entities.Instance.Tick( 2.1f );
 			Assert.NotNull( kran.Move( HOKranVertolet.KranVertoletMove.Right, 10 ) );
 			Assert.Equal( 52, kran.GetPosition().X, 3 );
+			// The pointer sits 0.1 above the comet's top (z 0.5), below the crane at 5 + 8.
+			AssertNear( new Vec3( 52, 0, -4.4f ), kran.AttachedObjects.Single( a => a.Alias == "Pointer" ).PositionOffset );
 
 			kran.TryAttach( true );
 			Entities.Instance.Tick( 3.5f );

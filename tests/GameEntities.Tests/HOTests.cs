@@ -200,20 +200,29 @@ namespace GameEntities.Tests
 
 		// As the host's reload: saved as a map save does, destroyed, made again from the block and post-created as loaded.
 		[Fact]
-		public void ReloadKeepsHiddenPartsAndStatus()
+		public void ReloadKeepsHiddenPartsStatusAndLimits()
 		{
 			HOCollected item = Create();
 			item.AttachedObjects[ 0 ].Visible = false;
 			item.Status = 3;
-			var block = new TextBlock();
-			item.Save( block );
-			item.SetDeleted();
-			Entities.Instance.DeleteEntitiesMarkedForDeletion();
-			HOCollected loaded = (HOCollected)Entities.Instance.Create( item.Type, item.Parent );
-			loaded.Load( block );
-			loaded.PostCreate( true );
+			HOCollected loaded = Reload( item );
 			Assert.False( loaded.AttachedObjects.Single( a => a.Alias == "Body" ).Visible );
 			Assert.Equal( 3, loaded.Status );
+			HOCrane crane = Reload( (HOCrane)TestWorld.Create( "HOCrane", null ) );
+			Assert.Equal( "-40 195", crane.HorizontalLimits.ToString() );
+			Assert.Equal( "-1 7", crane.VerticalLimits.ToString() );
+		}
+
+		static T Reload<T>( T entity ) where T : MapObject
+		{
+			var block = new TextBlock();
+			entity.Save( block );
+			entity.SetDeleted();
+			Entities.Instance.DeleteEntitiesMarkedForDeletion();
+			T loaded = (T)Entities.Instance.Create( entity.Type, entity.Parent );
+			loaded.Load( block );
+			loaded.PostCreate( true );
+			return loaded;
 		}
 
 		[Fact]
