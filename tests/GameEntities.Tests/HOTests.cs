@@ -198,7 +198,6 @@ namespace GameEntities.Tests
 			Assert.Equal( (int)HealthStatuses.Fixed, saw.Status );
 		}
 
-		// As the host's reload: saved as a map save does, destroyed, made again from the block and post-created as loaded.
 		[Fact]
 		public void ReloadKeepsHiddenPartsStatusAndLimits()
 		{
@@ -213,6 +212,7 @@ namespace GameEntities.Tests
 			Assert.Equal( "-1 7", crane.VerticalLimits.ToString() );
 		}
 
+		// As the host's reload: saved as a map save does, destroyed, made again from the block and post-created as loaded.
 		static T Reload<T>( T entity ) where T : MapObject
 		{
 			var block = new TextBlock();
