@@ -266,8 +266,10 @@ namespace GameEntities
 
 			public void SetTarget( Unit Target )
 			{
-				// A later SetTarget subscribes again without unsubscribing the previous target, so
-				// both targets' Destroying events reach DestroyTarget.
+				// The previous target is unsubscribed first, so only the current target's Destroying
+				// reaches DestroyTarget, once.
+				if( curentTarget != null )
+					curentTarget.Destroying -= DestroyTarget;
 				curentTarget = Target;
 				curentTarget.Destroying += DestroyTarget;
 			}
@@ -307,7 +309,9 @@ namespace GameEntities
 			{
 				base.ChangeControlledUnit( OldUnit );
 
-				// The weapon list is only added to: weapons from a previous character stay in it.
+				// The weapon list is built again for the new character; weapons of a previous
+				// character are dropped.
+				weapons.Clear();
 				if( owner.ControlledObject != null )
 					UpdateInitialWeapons();
 			}
@@ -470,11 +474,14 @@ namespace GameEntities
 
 			public override void ChangeControlledUnit( Unit OldUnit )
 			{
+				// The character subscribed before is unsubscribed first, and only a controlled
+				// character is subscribed, so each hit is reported once.
+				if( Nps != null )
+					Nps.Damage -= OnDamage;
+
 				base.ChangeControlledUnit( OldUnit );
 
-				// This subscribes on every controlled-unit change and never unsubscribes the old
-				// unit.
-				if( Nps != null )
+				if( Nps != null && owner.ControlledObject != null )
 					Nps.Damage += OnDamage;
 			}
 		}

@@ -147,8 +147,10 @@ namespace GameEntities
 				MapCurve mapcur = null;
 				foreach( WayCurve cur in curves )
 				{
-					// Distance goes to the curve's own position, not to its nearest point, and a
-					// curve with a null Curve throws.
+					// Distance goes to the curve's own position, not to its nearest point; an entry
+					// whose Curve is not set yet is skipped.
+					if( cur.Curve == null )
+						continue;
 					float curDist = ( cur.Curve.Position - owner.Position ).LengthFast();
 					if( !float.IsNaN( dist ) )
 					{

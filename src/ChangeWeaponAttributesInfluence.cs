@@ -59,6 +59,7 @@ namespace GameEntities
 				return;
 
 			//only one influence of this kind per unit
+			// (it ends at once, giving back the unit's weapon type before this one takes its place)
 			foreach( Entity child in Parent.Children )
 			{
 				if( child.IsSetDeleted )
@@ -67,6 +68,7 @@ namespace GameEntities
 					continue;
 				if( child == this )
 					continue;
+				( ( ChangeWeaponAttributesInfluence )child ).RestoreWeaponType();
 				child.SetShouldDelete();
 			}
 
@@ -95,7 +97,7 @@ namespace GameEntities
 
 			if( Type.BulletType != null )
 				baseBulletType = Type.BulletType;
-			else
+			else if( overrideWeaponType is GunType )
 				baseBulletType = ( ( GunType.GunMode )( ( WeaponType )overrideWeaponType ).WeaponNormalMode ).BulletType;
 
 			if( overrideWeaponType is GunType )
@@ -143,6 +145,10 @@ namespace GameEntities
 						}
 					}
 				}
+
+				//bullet file not read: the influence is not applied
+				if( overrideBulletType == null )
+					return;
 			}
 
 			newWeaponType = ( WeaponType )EntityTypes.Instance.GetByName( ( ( WeaponType )overrideWeaponType ).Name + a.x( "XwA=" ) + Type.Name );
@@ -218,6 +224,10 @@ namespace GameEntities
 				}
 			}
 
+			//weapon file not read: the weapon is not replaced
+			if( newWeaponType == null )
+				return;
+
 			//replace weapon
 			if( sheathedWeapon == null )
 				( ( ArmedUnit )Parent ).SetActiveWeapon( -1 );
@@ -227,6 +237,15 @@ namespace GameEntities
 		}
 
 		protected override void OnDestroy()
+		{
+			RestoreWeaponType();
+			base.OnDestroy();
+		}
+
+		/// <summary>
+		/// Gives back the unit's weapon type, once: at the end or when a newer influence replaces this one.
+		/// </summary>
+		void RestoreWeaponType()
 		{
 			bool restoreWeaponType = false;
 
@@ -246,8 +265,6 @@ namespace GameEntities
 				newWeaponType = null;
 				overrideWeaponIndex = -1;
 			}
-
-			base.OnDestroy();
 		}
 
 	}

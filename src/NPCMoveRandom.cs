@@ -25,6 +25,7 @@ namespace GameEntities
     /// </summary>
     public class NPCRandom : GameCharacter
     {
+        [TypeField]
         private NPCRandomType _type = null;
         public new NPCRandomType Type { get { return _type; } }
 
@@ -68,6 +69,11 @@ namespace GameEntities
             FindAllWaypoints();
             // Next has an exclusive upper bound, so any index from zero to Count minus one can be
             // chosen; an empty list has nothing to pick.
+            if (WaypointList.Count == 0)
+            {
+                target = null;
+                return;
+            }
             int target_index = World.Instance.Random.Next(0, WaypointList.Count);
             target = (MapObject)Entities.Instance.GetByName(WaypointList[target_index].Name);
             if (target != null)
@@ -92,10 +98,9 @@ namespace GameEntities
                 }
                 else
                 {
-                    // An evil NPC takes its faction types from entities created on the map by type
-                    // name.
-                    this.Intellect.Faction = (FactionType)Entities.Instance.Create("BadFaction", Map.Instance).Type;
-                    this.Intellect.NeutralFaction = (FactionType)Entities.Instance.Create("NeutralFaction", Map.Instance).Type;
+                    // An evil NPC takes its faction types by type name.
+                    this.Intellect.Faction = (FactionType)EntityTypes.Instance.GetByName("BadFaction");
+                    this.Intellect.NeutralFaction = (FactionType)EntityTypes.Instance.GetByName("NeutralFaction");
                     if (this.Intellect.Faction == null)
                     {
                         Log.Fatal("PlayerIntellect: OnPostCreate: Faction == null.");

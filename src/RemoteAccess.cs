@@ -33,9 +33,11 @@ namespace GameEntities
 			Activity result = Activity.Undefined;
 
 			// A null object or no subscriber yields Undefined. With several handlers, each sees
-			// the value the one before it left, and the last one decides.
-			if( o != null && deliverActivity != null )
-				deliverActivity( o, ref result );
+			// the value the one before it left, and the last one decides. The handlers are read
+			// once, so a handler removed meanwhile on another thread leaves no null to call.
+			DeliverActivityDelegate handlers = deliverActivity;
+			if( o != null && handlers != null )
+				handlers( o, ref result );
 
 			return result;
 		}

@@ -77,6 +77,7 @@ namespace GameEntities
 		/////////////////////////////////////////
 		//Editor vars
 
+		[TypeField]
 		WaypointEnemyType _type;
 
 		WayPointPath path = new WayPointPath();
@@ -314,7 +315,7 @@ namespace GameEntities
 
 					previousPlayerDist = playerDist;
 
-					if( lastStuckCheckTime <= MathFunctions.Round( stuckTimer.Time ) )
+					if( AntiStuckMonitor && lastStuckCheckTime <= MathFunctions.Round( stuckTimer.Time ) )
 					{
 						CheckIfStuck( playerDist );
 					}
@@ -733,9 +734,8 @@ namespace GameEntities
 					clairvoyance = true;
 				}
 
-				// The faction is the type of a newly created BadFaction entity; if it is missing,
-				// the result is Log.Fatal.
-				Intellect.Faction = Entities.Instance.Create( "BadFaction", Map.Instance ).Type as FactionType;
+				// The faction is the BadFaction type; if it is missing, the result is Log.Fatal.
+				Intellect.Faction = EntityTypes.Instance.GetByName( "BadFaction" ) as FactionType;
 				if( Intellect.Faction == null )
 				{
 					Log.Fatal( "PlayerIntellect: OnPostCreate: Faction == null." );
@@ -756,7 +756,7 @@ namespace GameEntities
 
 				AllowTeamkills = true;
 
-				Intellect.Faction = Entities.Instance.Create( "GoodFaction", Map.Instance ).Type as FactionType;
+				Intellect.Faction = EntityTypes.Instance.GetByName( "GoodFaction" ) as FactionType;
 				if( Intellect.Faction == null )
 				{
 					Log.Fatal( "PlayerIntellect: OnPostCreate: Faction == null." );
@@ -786,7 +786,7 @@ namespace GameEntities
 				{
 					if( clairvoyance != true )
 					{
-						if( WaypointList != null )
+						if( WaypointList != null && WaypointList.Count >= 1 )
 						{
 							GetRandomWaypoint();
 
