@@ -739,7 +739,7 @@ namespace GameEntities
                         Vec3 v2 = this.tempVertices[this.tempIndices[n + 2]];
                         if (MathUtils.IntersectTriangleRay(v0, v1, v2, localRay))
                         {
-                            pos = (v0 + v1 + v2) * 0.33333334f;
+                            pos = mat * ((v0 + v1 + v2) * 0.33333334f);
                             return true;
                         }
                     }
@@ -1294,12 +1294,9 @@ namespace GameEntities
                 _tickFunctors.RemoveAt(removeIdx);
 
             //Animations
-            if (_noAnimation)
-                return;
-
             bool animationEnded = false;
 
-            if (this.currentAnimationState.Count > 0)
+            if (!_noAnimation && this.currentAnimationState.Count > 0)
             {
                 foreach (MeshObject.AnimationState state in this.currentAnimationState)
                 {
@@ -1660,8 +1657,8 @@ namespace GameEntities
 
         /// <summary>
         /// The first call records each part's base offset. Later calls add the new offset to that
-        /// base, so offsets do not pile up. Parts attached after the first call have no base
-        /// recorded.
+        /// base, so offsets do not pile up. A part attached after the first call has its offset
+        /// recorded as its base when a call first meets it.
         /// </summary>
         public void SetPositionOffset(Vec3 offset)
         {
@@ -1676,6 +1673,8 @@ namespace GameEntities
 
             foreach (MapObjectAttachedObject ao in AttachedObjects)
             {
+                if (!_baseOffsetPositions.ContainsKey(ao))
+                    _baseOffsetPositions[ao] = ao.PositionOffset;
                 ao.PositionOffset = _baseOffsetPositions[ao] + offset;
             }
         }

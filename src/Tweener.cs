@@ -153,9 +153,10 @@ namespace GameEntities
             List<object> toRemove = new List<object>();
             List<Tweener> toAdd = new List<Tweener>();
 
-            // Removals and chained adds are collected first because the dictionary cannot change
-            // while it is being enumerated.
-            foreach (Tweener o in tweeners.Values)
+            // Removals and chained adds are collected first, and a copy of the tweeners is walked,
+            // because the dictionary cannot change while it is being enumerated; a completion
+            // callback may add a tweener, which then starts on the next tick.
+            foreach (Tweener o in new List<Tweener>(tweeners.Values))
             {
                 o.Animate();
                 if (o.Finished())

@@ -151,16 +151,19 @@ namespace GameEntities.Tests
 			TestWorld.Start();
 			var target = new Tweened();
 			var second = new Tweened();
+			var third = new Tweened();
 			var chained = new Tweener( second, new TweenPairs { { "Value", 4 } }, Tweener.Linear, 2, 0 );
 			var tweener = new Tweener( target, new TweenPairs { { "Value", 10 } }, Tweener.EaseOutQuad, 5, 0, chained );
 			object completed = null;
-			tweener.OnComplete( r => completed = r, target );
+			// The callback starts a tweener of its own while the tick walks the tweeners.
+			tweener.OnComplete( r => { completed = r; Tweener.Add( new Tweener( third, new TweenPairs { { "Value", 6 } }, Tweener.Linear, 1, 0 ) ); }, target );
 			Tweener.Add( tweener );
 			Entities.Instance.Tick( 5 * Entity.TickDelta );
 			Assert.Equal( 10, target.Value );
 			Assert.Same( target, completed );
 			Entities.Instance.Tick( 2 * Entity.TickDelta );
 			Assert.Equal( 4, second.Value );
+			Assert.Equal( 6, third.Value );
 		}
 
 		[Fact]
@@ -279,6 +282,10 @@ namespace GameEntities.Tests
 			item.SetPosition( new Vec3( 4, 0, 0 ) );
 			Assert.Equal( new Vec3( 4, 0, 0 ), item.GetPosition() );
 			Assert.Equal( new Vec3( 3.5f, -.5f, -.5f ), item.GetBounds().Minimum );
+			// A part attached after the first offset takes the next one too.
+			item.AddHideParticles();
+			item.SetPositionOffset( new Vec3( 0, 0, 1 ) );
+			Assert.Equal( new Vec3( 0, 0, 1 ), item.AttachedObjects.Last().PositionOffset );
 		}
 
 		[Fact]
