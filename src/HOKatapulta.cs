@@ -157,7 +157,7 @@ namespace GameEntities
             Quat invMeshRotation = meshRotation.GetInverse();
             Angles meshAngles = Rotation.ToAngles();
 
-            Quat katapultaRotationQuat = new Quat();
+            Quat katapultaRotationQuat = Quat.Identity;
             Quat rotationQuat = new Angles(0, 0, this.horizontalValue).ToQuat();
 
             if (katapultaRotor != null)

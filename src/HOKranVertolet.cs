@@ -589,8 +589,9 @@ namespace GameEntities
             }
 
             // Runs every tick in any state, so a caught item keeps following the crane through
-            // Returning, Ready and Deactivating.
-            if (_currentTargetObject != null && _bAttached)
+            // Returning, Ready and Deactivating. While Skip's animations place the items
+            // (_notRestorePos), the item is left where they put it.
+            if (_currentTargetObject != null && _bAttached && !_notRestorePos)
                 _currentTargetObject.HOCollected.SetPositionOffset(_currentTargetObjectOffsetRelPos + _currentOffset);
 
             if (_state != KranVertoletState.Inactive)

@@ -138,6 +138,27 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void KranVertoletSkipPutsTheEggItCarriesOnPila2()
+		{
+			TestWorld.Start( withMap: true );
+			HOCollected egg = Make<HOCollected>( "HOCollected", "l6_sphere02_0", 10, 0, 0 );
+			HOCollected pila = Make<HOCollected>( "HOCollected", "l6_Pila2_0", 14, 3, 0 );
+			egg.Enabled = true;
+			HOKranVertolet kran = Make<HOKranVertolet>( "HOKranVertolet", "kran", 0, 0, 5, true );
+			kran.Status = 2;
+			kran.Activate( true );
+			Entities.Instance.Tick( 2.1f );
+			kran.Move( HOKranVertolet.KranVertoletMove.Right, 1.25f );
+			kran.TryAttach( true );
+			Entities.Instance.Tick( 3.5f );
+			Assert.True( egg.GetPosition().Z > 5 );
+
+			kran.Skip( 0 );
+			Entities.Instance.Tick( 5 );
+			AssertNear( pila.Position, egg.GetPosition() );
+		}
+
+		[Fact]
 		public void KatapultaThrowsTheSheepAlongTheArmAndAMissedSheepIsReloaded()
 		{
 			TestWorld.Start( withMap: true );
