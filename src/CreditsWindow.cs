@@ -128,7 +128,8 @@ namespace GameEntities
 					return;
 				}
 
-				m_positionControl -= 0.75f - delta;
+				// 0.75 pixels per engine tick, whatever the frame time.
+				m_positionControl -= 0.75f * delta / Entity.TickDelta;
 				if( m_masterSlide != null )
 				{
 					m_masterSlide.Position = new Control.ScaleValue( Control.ScaleType.Pixel, new Vec2( 0, m_positionControl ) );

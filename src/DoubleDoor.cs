@@ -112,6 +112,8 @@ namespace GameEntities
 			if( !reader.Complete() )
 				return;
 			opened = opened_;
+			// The received end state is also the target, so the client's tick keeps the door there.
+			needOpen = opened_;
 		}
 
 		/////////////////////////////////////////
@@ -281,9 +283,9 @@ namespace GameEntities
 				return;
 
 			// The offset is scaled by the 0..1 coefficient. For example, offset (0,1.2,0) at 0.5
-			// puts the half 0.6 above its rest point.
-			Vec3 pos1 = Position + doorBody1InitPosition + (Type.OpenDoorBodyOffset1 * openDoorOffsetCoefficient);
-			Vec3 pos2 = Position + doorBody2InitPosition + (Type.OpenDoorBodyOffset2 * openDoorOffsetCoefficient);
+			// puts the half 0.6 above its rest point, both turned with the door.
+			Vec3 pos1 = Position + (doorBody1InitPosition + Type.OpenDoorBodyOffset1 * openDoorOffsetCoefficient) * Rotation;
+			Vec3 pos2 = Position + (doorBody2InitPosition + Type.OpenDoorBodyOffset2 * openDoorOffsetCoefficient) * Rotation;
 			Vec3 oldPos1 = doorBody1.Position;
 			Vec3 oldPos2 = doorBody2.Position;
 			doorBody1.Position = pos1;

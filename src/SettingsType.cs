@@ -37,7 +37,7 @@ namespace GameEntities
         /// Never reassigned; the editor adds and removes factions through the getter.
         /// </summary>
         [FieldSerialize( "appearance_HealthBar_ShowForFactions" )]
-        readonly List<CollectionEditorType.EntityTypeCollectionItem<FactionType>> appearance_HealthBar_ShowForFactions;
+        readonly List<CollectionEditorType.EntityTypeCollectionItem<FactionType>> appearance_HealthBar_ShowForFactions = new List<CollectionEditorType.EntityTypeCollectionItem<FactionType>>();
 
         [FieldSerialize( "camera_Free_AngleRange" )]
         Range camera_Free_AngleRange;
@@ -67,8 +67,8 @@ namespace GameEntities
         int appearance_MaxSelectableObjects;
 
         /// <summary>
-        /// Fields start at CLR defaults (false, zero, null), not at the DefaultValue attributes
-        /// below, which only guide the editor's display and saving.
+        /// Fields start at CLR defaults (false, zero, null; the faction list empty), not at the
+        /// DefaultValue attributes below, which only guide the editor's display and saving.
         /// </summary>
         public SettingsType()
         {

@@ -67,6 +67,7 @@ namespace GameEntities
             if (ScreenControlManager.Instance != null)
             {
                 mode = Mode.activated;
+                tooltipDelay = EntityTypes.Instance.Types.OfType<TooltipType>().Select(t => t.Latency).FirstOrDefault();
                 ScreenControlManager.Instance.Controls.Add(new TooltipBox());
                 EngineApp.Instance.Tick -= new EngineApp.TickDelegate(Instance_Tick);
             }

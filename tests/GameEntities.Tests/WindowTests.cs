@@ -97,6 +97,23 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void TooltipShowsOnlyAfterTheTypesLatency()
+		{
+			TestWorld.Start( withMap: true );
+			( (TooltipType)EntityTypes.Instance.GetByName( "Tooltip" ) ).Latency = 0.5f;
+			OpenGameWindow( new GeneralWindow() ).Controls.Add( new Control { Name = "ok", Position = new EControl.ScaleValue( EControl.ScaleType.Screen, new Vec2( 0.1f, 0.1f ) ),
+				Size = new EControl.ScaleValue( EControl.ScaleType.Screen, new Vec2( 0.2f, 0.2f ) ) } );
+			new GameHandler().SetAttached( null );
+
+			EngineApp.Instance.MousePosition = new Vec2( 0.2f, 0.2f );
+			Entities.Instance.Tick( 0.2f );
+			TooltipBox box = Screen.Controls.OfType<TooltipBox>().Single();
+			Assert.Null( box.Text );
+			Entities.Instance.Tick( 0.4f );
+			Assert.Equal( "Accept the changes", box.Text );
+		}
+
+		[Fact]
 		public void SetAttachedMakesTheHandlerCurrentAndUnhooksThePreviousOne()
 		{
 			TestWorld.Start( withMap: true );
@@ -139,6 +156,21 @@ namespace GameEntities.Tests
 			Assert.NotSame( old, GameMap.Settings );
 			Assert.Equal( "Settings", GameMap.Settings.Name );
 			Assert.Same( GameMap.Settings, ( (GameWorldType)EntitySystemWorld.Instance.DefaultWorldType ).Settings );
+		}
+
+		[Fact]
+		public void HealthBarsShowForAFactionAddedToSettingsLoadedWithoutFactions()
+		{
+			TestWorld.Start( withMap: true );
+			GameMap.Settings = (SettingsType)EntityTypes.Instance.ManualCreateType( "NoFactions", EntityTypes.Instance.GetClassInfoByEntityClassName( "Settings" ) );
+			Unit unit = (Unit)TestWorld.Create( "Soldier", null );
+			TestWorld.Control( unit, "MoveAI", "GoodFaction" );
+			Entities.Instance.Tick( Entity.TickDelta );
+			Assert.Empty( Screen.LastRenderer.Quads );
+
+			GameMap.Settings.Appearance_HealthBar_ShowForFactions.Add( new CollectionEditorType.EntityTypeCollectionItem<FactionType> { EntityType = unit.Intellect.Faction } );
+			Entities.Instance.Tick( Entity.TickDelta );
+			Assert.Equal( 3, Screen.LastRenderer.Quads.Count );
 		}
 	}
 }

@@ -185,6 +185,19 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void DoubleDoorTurnedAboutSlidesItsLeavesTurnedWithIt()
+		{
+			TestWorld.Start( withMap: true );
+			DoubleDoor door = (DoubleDoor)TestWorld.Create( "DoubleDoor", null );
+			Body leaf = door.PhysicsModel.GetBody( "door1" );
+			door.Rotation = new Quat( 0, 0, 1, 0 );
+			Assert.Equal( -0.5f, leaf.Position.Y, 3 );
+			door.Opened = true;
+			Entities.Instance.Tick( 1.1f );
+			Assert.Equal( -1.5f, leaf.Position.Y, 3 );
+		}
+
+		[Fact]
 		public void SecurityCameraReturnsToDefaultAnimation()
 		{
 			TestWorld.Start( withMap: true );
