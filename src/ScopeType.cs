@@ -76,12 +76,11 @@ namespace GameEntities
 		}
 
 		/// <summary>
-		/// The field starts null although the attribute says "scope", so a fresh object keeps no
-		/// sound until one is assigned.
+		/// Starts at the default the attribute says, so a type saved with that sound keeps it.
 		/// </summary>
 		[FieldSerialize]
 		[DefaultValue( "scope" )]
-		string scopeSound;
+		string scopeSound = "scope";
 		[Description( "Звук при активизации прицела" )]
 		[DefaultValue( "scope" )]
 		[Editor( typeof( EditorSoundUITypeEditor ), typeof( System.Drawing.Design.UITypeEditor ) )]

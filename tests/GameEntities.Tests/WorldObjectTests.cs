@@ -198,6 +198,18 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void ScopeTypeSavedWithItsDefaultSoundLoadsThatSound()
+		{
+			TestWorld.Start( withMap: true );
+			// A save leaves out the values equal to their defaults.
+			string file = System.IO.Path.Combine( System.IO.Path.GetTempPath(), "GameEntitiesSniperScope.type" );
+			System.IO.File.WriteAllText( file, "type SniperScope\n{\n\tclass = Scope\n}\n" );
+			EntityTypes.Instance._ManualLoadType( file );
+			Scope scope = (Scope)TestWorld.Create( "SniperScope", null );
+			Assert.Equal( "scope", scope.Type.ScopeSound );
+		}
+
+		[Fact]
 		public void SecurityCameraReturnsToDefaultAnimation()
 		{
 			TestWorld.Start( withMap: true );
