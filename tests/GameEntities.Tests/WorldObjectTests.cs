@@ -185,6 +185,31 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void DoubleDoorTurnedAboutSlidesItsLeavesTurnedWithIt()
+		{
+			TestWorld.Start( withMap: true );
+			DoubleDoor door = (DoubleDoor)TestWorld.Create( "DoubleDoor", null );
+			Body leaf = door.PhysicsModel.GetBody( "door1" );
+			door.Rotation = new Quat( 0, 0, 1, 0 );
+			Assert.Equal( -0.5f, leaf.Position.Y, 3 );
+			door.Opened = true;
+			Entities.Instance.Tick( 1.1f );
+			Assert.Equal( -1.5f, leaf.Position.Y, 3 );
+		}
+
+		[Fact]
+		public void ScopeTypeSavedWithItsDefaultSoundLoadsThatSound()
+		{
+			TestWorld.Start( withMap: true );
+			// A save leaves out the values equal to their defaults.
+			string file = System.IO.Path.Combine( System.IO.Path.GetTempPath(), "GameEntitiesSniperScope.type" );
+			System.IO.File.WriteAllText( file, "type SniperScope\n{\n\tclass = Scope\n}\n" );
+			EntityTypes.Instance._ManualLoadType( file );
+			Scope scope = (Scope)TestWorld.Create( "SniperScope", null );
+			Assert.Equal( "scope", scope.Type.ScopeSound );
+		}
+
+		[Fact]
 		public void SecurityCameraReturnsToDefaultAnimation()
 		{
 			TestWorld.Start( withMap: true );
