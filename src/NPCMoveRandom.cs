@@ -25,7 +25,6 @@ namespace GameEntities
     /// </summary>
     public class NPCRandom : GameCharacter
     {
-        [TypeField]
         private NPCRandomType _type = null;
         public new NPCRandomType Type { get { return _type; } }
 

@@ -77,7 +77,6 @@ namespace GameEntities
 		/////////////////////////////////////////
 		//Editor vars
 
-		[TypeField]
 		WaypointEnemyType _type;
 
 		WayPointPath path = new WayPointPath();
