@@ -177,7 +177,7 @@ namespace GameEntities
 				}
 			}
 
-			if( EntitySystemWorld.Instance.IsEditor() )
+			if( EntitySystemWorld.Instance.IsEditor() && !marker.MapObject.IsSetDeleted )
 			{
 				Detach( marker );
 				marker.MapObject.SetDeleted();
@@ -425,6 +425,8 @@ namespace GameEntities
 		void Entity_Destroying( Entity entity )
 		{
 			ScreenControlManager.Instance.RenderUI -= Marker_RenderUI;
+			if( this is Unit && ( (Unit)this ).Intellect != null )
+				( (Unit)this ).Intellect.FactionChanged -= Intellect_FactionChanged;
 		}
 	}
 }

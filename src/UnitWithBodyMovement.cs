@@ -27,7 +27,7 @@ namespace GameEntities
 
 		UnitBodyMovementModule bodyMovementModule;
 		Body mainBody;
-		Vec3 oldPosition;
+		Vec3 oldPosition = new Vec3( float.NaN, float.NaN, float.NaN );
 
 		/// <summary>
 		/// Movement module for the object.

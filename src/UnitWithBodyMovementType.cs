@@ -107,17 +107,17 @@ namespace GameEntities
 			protected const float maxVelocityDefault = 20;
 
 			[FieldSerialize( "angularMaxVelocity" )]
-			protected Vec3 angularMaxVelocity;
+			protected Vec3 angularMaxVelocity = Vec3.Parse( angularMaxVelocityDefaultString );
 			[FieldSerialize( "maxVelocity" )]
-			protected float maxVelocity;
+			protected float maxVelocity = maxVelocityDefault;
 
 			const float radiusDefault = .4f;
 			[FieldSerialize( "radius" )]
-			float radius;
+			float radius = radiusDefault;
 
 			const float heightDefault = 1.8f;
 			[FieldSerialize( "height" )]
-			float height;
+			float height = heightDefault;
 
 			/// <summary>
 			/// Stays zero unless a subclass sets it in OnLoaded.

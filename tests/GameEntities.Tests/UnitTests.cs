@@ -162,6 +162,29 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void ModulePropertiesTakeTheirDefaultsWhenLoadedOrChosen()
+		{
+			TestWorld.Start( withMap: true );
+			// Flyer's file gives no maxVelocity: it moves at the default 20 m/s.
+			Unit flyer = (Unit)TestWorld.Create( "Flyer", null );
+			MoveAI ai = (MoveAI)TestWorld.Control( flyer, "MoveAI", "GoodFaction" );
+			ai.Order = new MoveAI.MoveOrder( new Vec3( 0, -20, 0 ) );
+			Entities.Instance.Tick( 0.5f );
+			Assert.Equal( -10, flyer.Position.Y, 3 );
+
+			// A mode chosen anew: a capsule of radius 0.4 and height 1.8 that turns 360 degrees a second.
+			( (UnitWithBodyMovementType)EntityTypes.Instance.GetByName( "Soldier" ) ).BodyMovementModule = UnitWithBodyMovementType.BodyMovementModuleMode.Character;
+			UnitWithBodyMovement unit = (UnitWithBodyMovement)TestWorld.Create( "Soldier", null );
+			CapsuleShape capsule = (CapsuleShape)unit.MainBody.Shapes.Single();
+			Assert.Equal( 0.4f, capsule.Radius, 3 );
+			Assert.Equal( 1.0f, capsule.Length, 3 );
+			Entities.Instance.Tick( 0.2f );
+			unit.SetTurnToPosition( new Vec3( 0, 10, 0 ) );
+			Entities.Instance.Tick( 0.3f );
+			Assert.Equal( 90, Yaw( unit ), 1 );
+		}
+
+		[Fact]
 		public void HealthBarShowsLifeLeftInFactionColourTillDestroyed()
 		{
 			TestWorld.Start( withMap: true );
@@ -184,9 +207,10 @@ namespace GameEntities.Tests
 		public void GroundRelativeVelocityIsTheMoveOfTheTick()
 		{
 			TestWorld.Start( withMap: true );
-			UnitWithBodyMovement unit = (UnitWithBodyMovement)TestWorld.Create( "Soldier", null );
+			UnitWithBodyMovement unit = TestWorld.Unit<UnitWithBodyMovement>( "Soldier", null, null, 10 );
 			Entities.Instance.Tick( Entity.TickDelta );
-			unit.Position = new Vec3( 0.1f, 0, 0 );
+			Assert.Equal( Vec3.Zero, unit.GroundRelativeVelocity );
+			unit.Position = new Vec3( 10.1f, 0, 0 );
 			Entities.Instance.Tick( Entity.TickDelta );
 			Assert.Equal( 3, unit.GroundRelativeVelocity.X, 3 );
 		}
