@@ -91,6 +91,8 @@ namespace GameEntities
 					unit.PostCreate();
 				}
 			}
+			if( unit == null )
+				return false;
 
 			//delete unit subscription
 			unit.Destroying += Unit_Destroying;

@@ -65,9 +65,9 @@ namespace GameEntities
                 return;
 
             // check for the same entity already exist
-            // (it ends at once, giving back the unit's slots and weapon before this one takes its place)
+            // (it ends at once, even one already marked for deletion, giving back the unit's slots and weapon before this one takes its place)
             foreach( var child in Parent.Children )
-                if( child != this && child is UseWeaponInfluence && !child.IsSetDeleted )
+                if( child != this && child is UseWeaponInfluence )
                 {
                     ( (UseWeaponInfluence)child ).EndUse();
                     child.SetShouldDelete();

@@ -167,6 +167,15 @@ namespace GameEntities.Tests
 			Entities.Instance.Tick( 1 );
 			Assert.Equal( "Rifle", unit.ActiveWeapon.Type.Name );
 			Assert.Single( unit.Weapons );
+
+			// The earlier one already marked for deletion, destroyed only after the new one starts.
+			Influence.Add( type, unit, 1, null ).SetShouldDelete();
+			Influence.Add( type, unit, 1, null );
+			Entities.Instance.Tick( 0.1f );
+			Assert.Equal( "Launcher", unit.ActiveWeapon.Type.Name );
+			Entities.Instance.Tick( 1 );
+			Assert.Equal( "Rifle", unit.ActiveWeapon.Type.Name );
+			Assert.Single( unit.Weapons );
 		}
 	}
 }

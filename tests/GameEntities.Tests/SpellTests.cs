@@ -89,6 +89,18 @@ namespace GameEntities.Tests
 		}
 
 		[Fact]
+		public void SpellSpawnWithNoUnitTypeSummonsNothing()
+		{
+			TestWorld.Start( withMap: true );
+			( (SpellSpawnType)EntityTypes.Instance.GetByName( "SummonSpell" ) ).UnitType = null;
+			MagicianUnit magician = TestWorld.Unit<MagicianUnit>( "Magician", "AI", "GoodFaction", 0 );
+			Assert.True( magician.Spells[ 1 ].Perform() );
+			Entities.Instance.Tick( 1 );
+			Assert.Null( magician.ActiveSpell );
+			Assert.Empty( magician.SpawnedUnits );
+		}
+
+		[Fact]
 		public void BreakSpellAbortsCasting()
 		{
 			TestWorld.Start( withMap: true );
