@@ -59,11 +59,9 @@ namespace GameEntities
 				return;
 
 			//only one influence of this kind per unit
-			// (it ends at once, giving back the unit's weapon type before this one takes its place)
+			// (it ends at once, even one already marked for deletion, giving back the unit's weapon type before this one takes its place)
 			foreach( Entity child in Parent.Children )
 			{
-				if( child.IsSetDeleted )
-					continue;
 				if( !( child is ChangeWeaponAttributesInfluence ) )
 					continue;
 				if( child == this )
