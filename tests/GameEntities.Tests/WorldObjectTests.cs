@@ -201,10 +201,8 @@ namespace GameEntities.Tests
 		public void ScopeTypeSavedWithItsDefaultSoundLoadsThatSound()
 		{
 			TestWorld.Start( withMap: true );
-			// A save leaves out the values equal to their defaults.
-			string file = System.IO.Path.Combine( System.IO.Path.GetTempPath(), "GameEntitiesSniperScope.type" );
-			System.IO.File.WriteAllText( file, "type SniperScope\n{\n\tclass = Scope\n}\n" );
-			EntityTypes.Instance._ManualLoadType( file );
+			// A save leaves out the values equal to their defaults: the type loads with no sound given.
+			EntityTypes.Instance.ManualCreateType( "SniperScope", EntityTypes.Instance.GetClassInfoByEntityClassName( "Scope" ) );
 			Scope scope = (Scope)TestWorld.Create( "SniperScope", null );
 			Assert.Equal( "scope", scope.Type.ScopeSound );
 		}
