@@ -119,8 +119,11 @@ namespace GameEntities.Tests
 			Assert.Equal( 2, diamonds[ 2 ].Status );
 		}
 
-		[Fact]
-		public void KranVertoletSkipPutsTheEggOnPila2()
+		// Whether or not the crane carries the egg when Skip is used.
+		[Theory]
+		[InlineData( false )]
+		[InlineData( true )]
+		public void KranVertoletSkipPutsTheEggOnPila2( bool carried )
 		{
 			TestWorld.Start( withMap: true );
 			HOCollected egg = Make<HOCollected>( "HOCollected", "l6_sphere02_0", 10, 0, 0 );
@@ -128,6 +131,15 @@ namespace GameEntities.Tests
 			egg.Enabled = true;
 			HOKranVertolet kran = Make<HOKranVertolet>( "HOKranVertolet", "kran", 0, 0, 5, true );
 			kran.Status = 2;
+			if( carried )
+			{
+				kran.Activate( true );
+				Entities.Instance.Tick( 2.1f );
+				kran.Move( HOKranVertolet.KranVertoletMove.Right, 1.25f );
+				kran.TryAttach( true );
+				Entities.Instance.Tick( 3.5f );
+				Assert.True( egg.GetPosition().Z > 5 );
+			}
 
 			kran.Skip( 0 );
 			Entities.Instance.Tick( 5 );
@@ -135,27 +147,6 @@ namespace GameEntities.Tests
 			Assert.False( egg.Visible || egg.Enabled );
 			Assert.Equal( 4, pila.Status );
 			Assert.Equal( 3, kran.Status );
-		}
-
-		[Fact]
-		public void KranVertoletSkipPutsTheEggItCarriesOnPila2()
-		{
-			TestWorld.Start( withMap: true );
-			HOCollected egg = Make<HOCollected>( "HOCollected", "l6_sphere02_0", 10, 0, 0 );
-			HOCollected pila = Make<HOCollected>( "HOCollected", "l6_Pila2_0", 14, 3, 0 );
-			egg.Enabled = true;
-			HOKranVertolet kran = Make<HOKranVertolet>( "HOKranVertolet", "kran", 0, 0, 5, true );
-			kran.Status = 2;
-			kran.Activate( true );
-			Entities.Instance.Tick( 2.1f );
-			kran.Move( HOKranVertolet.KranVertoletMove.Right, 1.25f );
-			kran.TryAttach( true );
-			Entities.Instance.Tick( 3.5f );
-			Assert.True( egg.GetPosition().Z > 5 );
-
-			kran.Skip( 0 );
-			Entities.Instance.Tick( 5 );
-			AssertNear( pila.Position, egg.GetPosition() );
 		}
 
 		[Fact]
