@@ -134,7 +134,7 @@ namespace GameEntities
 					if( !( target is MapObjectExtended ) )
 						return true;
 
-					WeaponType weaponType = ( WeaponType )weaponSlot.EntityType;
+					WeaponType weaponType = weaponSlot.EntityType;
 
 					foreach( WeaponType.WeaponMode mode in weaponType.WeaponModes )
 					{
@@ -303,7 +303,7 @@ namespace GameEntities
 						{
 							weapon = parent.ControlledObject.ActiveWeapon;
 							if( weapon != null )
-								weaponMode = ( ( WeaponType )weapon.Type ).WeaponNormalMode;
+								weaponMode = weapon.Type.WeaponNormalMode;
 						}
 
 						parent.InvokeTargetChangeEvent( target, weapon, weaponMode, parent.ControlledObject, parent );
