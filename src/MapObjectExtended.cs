@@ -308,7 +308,7 @@ namespace GameEntities
 			bool show = needVisibleByState;
 			if( !show && this is Unit && ( (Unit)this ).Intellect != null )
 			{
-				foreach( var item in ( (SettingsType)GameMap.Settings ).Appearance_HealthBar_ShowForFactions )
+				foreach( var item in GameMap.Settings.Appearance_HealthBar_ShowForFactions )
 				{
 					if( item.EntityType == ( (Unit)this ).Intellect.Faction )
 					{
@@ -345,7 +345,7 @@ namespace GameEntities
 			float distance;
 			GetHealthBarScreenPosition( dynamicObject, out position, out distance, renderer );
 
-			SettingsType settings = (SettingsType)GameMap.Settings;
+			SettingsType settings = GameMap.Settings;
 			float width = settings.Appearance_HealthBar_Size_Width;
 			float height = settings.Appearance_HealthBar_Size_Height;
 
@@ -405,7 +405,7 @@ namespace GameEntities
 						localPos3.Z = maxZ;
 				}
 
-				localPos3.Z += ( (SettingsType)GameMap.Settings ).Appearance_HealthBar_Position_Height;
+				localPos3.Z += GameMap.Settings.Appearance_HealthBar_Position_Height;
 
 				Camera camera = RendererWorld.Instance.DefaultCamera;
 
