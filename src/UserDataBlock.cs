@@ -83,7 +83,7 @@ namespace GameEntities
 				if( result )
 				{
 					// The array is never empty, because Set always creates it with one element.
-					item = (T)( (object[])items )[ 0 ];
+					item = (T)items[ 0 ];
 				}
 			}
 
@@ -114,7 +114,7 @@ namespace GameEntities
 				{
 					//find instance by T type
 					if( item.Value[ 0 ] is T )
-						resultsBuffer.Add( (T)( (object[])item.Value )[ 0 ] );
+						resultsBuffer.Add( (T)item.Value[ 0 ] );
 				}
 
 			if( resultsBuffer.Count > 0 )
