@@ -70,11 +70,11 @@ namespace GameEntities
 		}
 
 		[FieldSerialize]
-		[DefaultValue( (bool)true )]
+		[DefaultValue( true )]
 		protected bool man = true;
 		[Category( "aExtra" )]
 		[Description( "Пол." )]
-		[DefaultValue( (bool)true )]
+		[DefaultValue( true )]
 		public bool Man
 		{
 			get { return man; }
@@ -106,11 +106,11 @@ namespace GameEntities
 		}
 
 		[FieldSerialize]
-		[DefaultValue( (float)10.0f )]
+		[DefaultValue( 10.0f )]
 		protected float grass = 10.0f;
 		[Category( "aExtra" )]
 		[Description( "Травоядный." )]
-		[DefaultValue( (float)10.0f )]
+		[DefaultValue( 10.0f )]
 		public float Grass
 		{
 			get { return grass; }
@@ -118,11 +118,11 @@ namespace GameEntities
 		}
 
 		[FieldSerialize]
-		[DefaultValue( (float)0.5f )]
+		[DefaultValue( 0.5f )]
 		protected float meat = 0.5f;
 		[Category( "aExtra" )]
 		[Description( "Хищник." )]
-		[DefaultValue( (float)0.5f )]
+		[DefaultValue( 0.5f )]
 		public float Meat
 		{
 			get { return meat; }
