@@ -30,7 +30,7 @@ namespace GameEntities
         /// Built with the platform separator so the path matches the directory layout on every
         /// system.
         /// </summary>
-        private static string soundspactpllockCk1Ogg = "Sounds" + Path.DirectorySeparatorChar + "impact" + Path.DirectorySeparatorChar + "expllock" + Path.DirectorySeparatorChar + "LOCK1.ogg";
+        private static string impactSoundPath = "Sounds" + Path.DirectorySeparatorChar + "impact" + Path.DirectorySeparatorChar + "expllock" + Path.DirectorySeparatorChar + "LOCK1.ogg";
 
         #region Map Object Overrides
 
@@ -66,7 +66,7 @@ namespace GameEntities
                     // the sound fails to load.
                     unit.SetShouldDelete();
 
-                    Sound sound = SoundWorld.Instance.SoundCreate(soundspactpllockCk1Ogg, SoundMode.None);
+                    Sound sound = SoundWorld.Instance.SoundCreate(impactSoundPath, SoundMode.None);
 
                     if (sound == null)
                         return;
