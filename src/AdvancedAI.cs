@@ -641,9 +641,9 @@ namespace GameEntities
 
 				// Turning goes at half speed by default; left turns go at velosity plus half the
 				// angle, for example 1 + 0.5 = 1.5 for aDist 1 rad.
-				float velosity1 = velosity / 2;
+				float turnVelocity = velosity / 2;
 				if( ( float )aDist > 0 )
-					velosity1 = ( ( float )aDist / 2 ) + velosity;
+					turnVelocity = ( ( float )aDist / 2 ) + velosity;
 
 				// needPos keeps its last value after a stop, so the character keeps turning toward
 				// it.
@@ -657,12 +657,12 @@ namespace GameEntities
 					owner.ControlKeyRelease( GameControlKeys.Forward );
 
 				if( goLeft )
-					owner.ControlKeyPress( GameControlKeys.Left, velosity1 );
+					owner.ControlKeyPress( GameControlKeys.Left, turnVelocity );
 				else
 					owner.ControlKeyRelease( GameControlKeys.Left );
 
 				if( goRight )
-					owner.ControlKeyPress( GameControlKeys.Right, velosity1 );
+					owner.ControlKeyPress( GameControlKeys.Right, turnVelocity );
 				else
 					owner.ControlKeyRelease( GameControlKeys.Right );
 			}
