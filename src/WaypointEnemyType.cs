@@ -629,9 +629,9 @@ namespace GameEntities
 		{
 			// Takes the first PlayerCharacter child and stops. With none on the map, tempGuy keeps
 			// its old value.
-			foreach( PlayerCharacter map in Map.Instance.Children.OfType<PlayerCharacter>() )
+			foreach( PlayerCharacter player in Map.Instance.Children.OfType<PlayerCharacter>() )
 			{
-				tempGuy = (PlayerCharacter)Entities.Instance.GetByName( map.Name );
+				tempGuy = (PlayerCharacter)Entities.Instance.GetByName( player.Name );
 				return;
 			}
 		}
