@@ -260,7 +260,7 @@ namespace GameEntities
 						offset = new Vec2( 0, 0.1f );
 					Ray ray = new Ray( new Vec3( pos.X + offset.X, pos.Y + offset.Y, 1000 ), new Vec3( 0.001f + offset.X, 0.001f + offset.Y, -2000 ) );
 					if( !float.IsNaN( ray.Origin.X ) && !float.IsNaN( ray.Origin.Y ) )
-						result = PhysicsWorld.Instance.RayCastPiercing( ray, 4 );
+						result = PhysicsWorld.Instance.RayCastPiercing( ray, (int)CollisionContactGroup.Terrain );
 					if( result != null && result.Length != 0 )
 						break;
 				}
