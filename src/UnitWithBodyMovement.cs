@@ -344,7 +344,7 @@ namespace GameEntities
 				owner.mainBody = owner.PhysicsModel.CreateBody();
 				owner.mainBody.Name = Body.CharacterName;
 				owner.mainBody.Static = true;
-				CapsuleShape capsule = (CapsuleShape)owner.mainBody.CreateCapsuleShape();
+				CapsuleShape capsule = owner.mainBody.CreateCapsuleShape();
 				capsule.Length = type.Height - type.Radius * 2;
 				capsule.Radius = type.Radius;
 				capsule.ContactGroup = 2;
