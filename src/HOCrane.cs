@@ -382,8 +382,8 @@ namespace GameEntities
 							// Target point: the body sits directly under the magnet with their
 							// bounds touching. The offset from the body's bounds centre to its
 							// origin is applied so that Position lands there.
-							Vec3 mDir = _magnitMesh.Body.GetGlobalBounds().GetCenter() - (new Vec3(0, 0, (_magnitMesh.Body.GetGlobalBounds().GetSize().Z + _magnetedBody.GetGlobalBounds().GetSize().Z) * 0.5f) + (_magnetedBody.GetGlobalBounds().GetCenter() - _magnetedBody.Position));
-							_magnetDirection = mDir - _magnetStartPoint;
+							Vec3 targetPoint = _magnitMesh.Body.GetGlobalBounds().GetCenter() - (new Vec3(0, 0, (_magnitMesh.Body.GetGlobalBounds().GetSize().Z + _magnetedBody.GetGlobalBounds().GetSize().Z) * 0.5f) + (_magnetedBody.GetGlobalBounds().GetCenter() - _magnetedBody.Position));
+							_magnetDirection = targetPoint - _magnetStartPoint;
 							// _magnetDistance runs from 1 down to 0 as interpolation progress. It
 							// is not a length.
 							_magnetDistance = 1f;
@@ -413,8 +413,8 @@ namespace GameEntities
 										// above it within the zone. Only the top of a stack can be
 										// picked.
 										Capsule capsuleToTop = new Capsule();
-										Bounds govno = b.GetGlobalBounds();
-										capsuleToTop.Point1 = govno.GetCenter() + new Vec3(0, 0, govno.GetSize().Z * 0.5f + _magnetZoneRadius);
+										Bounds bounds = b.GetGlobalBounds();
+										capsuleToTop.Point1 = bounds.GetCenter() + new Vec3(0, 0, bounds.GetSize().Z * 0.5f + _magnetZoneRadius);
 										capsuleToTop.Point2 = capsuleToTop.Point1 + new Vec3(0, 0, _magnetZoneHeight + 3);
 										capsuleToTop.Radius = _magnetZoneRadius;
 										Body[] bsTocheck = PhysicsWorld.Instance.VolumeCast(capsuleToTop, (int)ContactGroup.CastOnlyContact);
@@ -448,8 +448,8 @@ namespace GameEntities
                                             _magnetedBody = b;
 
 											_magnetStartPoint = _magnetedBody.Position;
-											Vec3 mDir = _magnitMesh.Body.GetGlobalBounds().GetCenter() - (new Vec3(0, 0, (_magnitMesh.Body.GetGlobalBounds().GetSize().Z + _magnetedBody.GetGlobalBounds().GetSize().Z) * 0.5f) + (_magnetedBody.GetGlobalBounds().GetCenter() - _magnetedBody.Position));
-											_magnetDirection = mDir - _magnetStartPoint;
+											Vec3 targetPoint = _magnitMesh.Body.GetGlobalBounds().GetCenter() - (new Vec3(0, 0, (_magnitMesh.Body.GetGlobalBounds().GetSize().Z + _magnetedBody.GetGlobalBounds().GetSize().Z) * 0.5f) + (_magnetedBody.GetGlobalBounds().GetCenter() - _magnetedBody.Position));
+											_magnetDirection = targetPoint - _magnetStartPoint;
 											_magnetDistance = 1f;
 											ret = true;
 											break;
@@ -534,8 +534,8 @@ namespace GameEntities
 				if (_magnetDistance > 0 && !_isMagnetedAttached)
 				{
 					_magnetDistance -= _magnetSpeed * delta;
-					bool boolBuff = _magnetDistance <= 0;
-					if (boolBuff)
+					bool arrived = _magnetDistance <= 0;
+					if (arrived)
 					{
 						_magnetDistance = 0;
 					}
@@ -543,7 +543,7 @@ namespace GameEntities
 					// Moves the body in a straight line from the start point toward the target.
 					// For example, at speed 0.89 the pull takes about 1.12 s.
 					_magnetedBody.Position = _magnetStartPoint + (1 - _magnetDistance) * _magnetDirection;
-					if (boolBuff)
+					if (arrived)
 					{
 						DoMagnetBody();
 					}
@@ -672,17 +672,17 @@ namespace GameEntities
 				Body[] bodies = PhysicsWorld.Instance.VolumeCast(checkBox, (int)ContactGroup.CastOnlyContact);
 				if (bodies != null && bodies.Length > 0)
 				{
-					float maxZCopy = a_body.GetGlobalBounds().GetCenter().Z + a_body.GetGlobalBounds().GetSize().Z * 0.5f;
+					float maxZ = a_body.GetGlobalBounds().GetCenter().Z + a_body.GetGlobalBounds().GetSize().Z * 0.5f;
 					Body maxZBody = null;
 					for (int i = 0; i < bodies.Length; i++)
 					{
 						if (IsMagnetedObject(bodies[i]))
 						{
 							float testZ = bodies[i].GetGlobalBounds().GetCenter().Z + bodies[i].GetGlobalBounds().GetSize().Z * 0.5f;
-							if (testZ > maxZCopy)
+							if (testZ > maxZ)
 							{
 								maxZBody = bodies[i];
-								maxZCopy = testZ;
+								maxZ = testZ;
 							}
 						}
 					}
