@@ -98,8 +98,8 @@ namespace GameEntities
 										// shape's bounds. For example, an axle top at z = 2 with a
 										// gear depth of 0.5 puts the gear centre at 2.25.
 										collisionEvent.OtherShape.Body.Rotation = new Quat(0, 0, 0, 1);
-										Bounds bbb = collisionEvent.ThisShape.GetGlobalBounds();
-										collisionEvent.OtherShape.Body.Position = bbb.GetCenter() + new Vec3(0, 0, bbb.GetSize().Z * 0.5f + otherBodyShape.Dimensions.Z * 0.5f);
+										Bounds axleBounds = collisionEvent.ThisShape.GetGlobalBounds();
+										collisionEvent.OtherShape.Body.Position = axleBounds.GetCenter() + new Vec3(0, 0, axleBounds.GetSize().Z * 0.5f + otherBodyShape.Dimensions.Z * 0.5f);
 
 										ownerGear.SetAttached(true);
 
