@@ -64,9 +64,9 @@ namespace GameEntities
 		{
 			base.OnPostCreate( loaded );
 			sheepOnIsland = false;
-			Body beeBody = PhysicsModel.GetBody( "Sheep" );
-			if( beeBody != null )
-				beeBody.Static = true;
+			Body sheepBody = PhysicsModel.GetBody( "Sheep" );
+			if( sheepBody != null )
+				sheepBody.Static = true;
 			restorePosition = RestorePosition.Full;
 		}
 
@@ -103,9 +103,9 @@ namespace GameEntities
 			}
 			else if ( isFly && noPhysics )
 			{
-				Body beeBody = PhysicsModel.GetBody( "Sheep" );
-				if ( beeBody != null )
-					beeBody.Position += force * flyDirection * TickDelta;
+				Body sheepBody = PhysicsModel.GetBody( "Sheep" );
+				if ( sheepBody != null )
+					sheepBody.Position += force * flyDirection * TickDelta;
 			}
 		}
 
@@ -143,16 +143,16 @@ namespace GameEntities
 
 				katapulta.RecalcRotation();
 
-				Body beeBody = PhysicsModel.GetBody( "Sheep" );
+				Body sheepBody = PhysicsModel.GetBody( "Sheep" );
 				// The body is made dynamic to clear velocities and damping, then made static again
 				// so it rests on the catapult.
-				beeBody.Static = false;
-				beeBody.LinearVelocity = new Vec3( 0, 0, 0 );
-				beeBody.LinearDamping = 0.0f;
-				beeBody.AngularVelocity = new Vec3( 0, 0, 0 );
-				beeBody.AngularDamping = 0.0f;
+				sheepBody.Static = false;
+				sheepBody.LinearVelocity = new Vec3( 0, 0, 0 );
+				sheepBody.LinearDamping = 0.0f;
+				sheepBody.AngularVelocity = new Vec3( 0, 0, 0 );
+				sheepBody.AngularDamping = 0.0f;
 
-				beeBody.Static = true;
+				sheepBody.Static = true;
 				isFly = false;
 			}
 		}
@@ -161,12 +161,12 @@ namespace GameEntities
 		{
 			if ( Help != null ) Help.HideHelp();
 
-			Body beeBody = PhysicsModel.GetBody( "Sheep" );
+			Body sheepBody = PhysicsModel.GetBody( "Sheep" );
 			HOKatapulta katapulta = null;
 			{
 			  katapulta = ( HOKatapulta )Entities.Instance.GetByName( "Katapulta_0" );
 			}
-			if( beeBody != null && sheepAttached != null )
+			if( sheepBody != null && sheepAttached != null )
 			{
 				katapulta.Detach( sheepAttached );
 				katapulta.Register( sheepAttached, false );
@@ -177,11 +177,11 @@ namespace GameEntities
 
 				katapulta.Enabled = false;
 
-				beeBody.Static = false;
-				beeBody.LinearVelocity = new Vec3( 0, 0, 0 );
-				beeBody.LinearDamping = 0.0f;
-				beeBody.AngularVelocity = new Vec3( 0, 0, 0 );
-				beeBody.AngularDamping = 0.0f;
+				sheepBody.Static = false;
+				sheepBody.LinearVelocity = new Vec3( 0, 0, 0 );
+				sheepBody.LinearDamping = 0.0f;
+				sheepBody.AngularVelocity = new Vec3( 0, 0, 0 );
+				sheepBody.AngularDamping = 0.0f;
 				// This local shadows the field of the same name, so the field is reached as
 				// this.direction below.
 				Vec3 direction = new Vec3( 0.0f, 1.0f, 0.0f );
@@ -195,13 +195,13 @@ namespace GameEntities
 					direction = direction * qt * this.direction;
 					// The impulse is scaled by 1000: force 5 gives a 5000-unit impulse along the
 					// direction.
-					beeBody.AddForce( ForceType.LinearImpulse, 0.0f, direction * force * 1000.0f, new Vec3( 0.0f, 0.0f, 0.0f ) );
+					sheepBody.AddForce( ForceType.LinearImpulse, 0.0f, direction * force * 1000.0f, new Vec3( 0.0f, 0.0f, 0.0f ) );
 				}
 				else
 				{
 					direction *= this.direction;
 					flyDirection = direction;
-					beeBody.AddForce( ForceType.LinearImpulse, 0.0f, direction * force * 1000.0f, new Vec3( 0.0f, 0.0f, 0.0f ) );
+					sheepBody.AddForce( ForceType.LinearImpulse, 0.0f, direction * force * 1000.0f, new Vec3( 0.0f, 0.0f, 0.0f ) );
 				}
 				flyTime = 0.0f;
 				isFly = true;
