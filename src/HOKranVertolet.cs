@@ -753,17 +753,17 @@ namespace GameEntities
                             }
                             else if (state == 1)
                             {
-                                bool fl = false;
+                                bool reached = false;
                                 for (int i = 0; i < obj.AttachedObjects.Length; i++)
                                 {
                                     obj.AttachedObjects[i].ScaleOffset -= speed[i] * delta;
                                     if (obj.AttachedObjects[i].ScaleOffset.X < 0.0f)
                                     {
                                         obj.AttachedObjects[i].ScaleOffset = new Vec3(0.0f, 0.0f, 0.0f);
-                                        fl = true;
+                                        reached = true;
                                     }
                                 }
-                                if (fl)
+                                if (reached)
                                 {
                                     state = 2;
                                     obj.SetPosition(pos);
@@ -783,17 +783,17 @@ namespace GameEntities
                             }
                             else if (state == 3)
                             {
-                                bool fl = false;
+                                bool reached = false;
                                 for (int i = 0; i < obj.AttachedObjects.Length; i++)
                                 {
                                     obj.AttachedObjects[i].ScaleOffset -= speed[i] * delta;
                                     if (obj.AttachedObjects[i].ScaleOffset.X < oldScale[i].X)
                                     {
                                         obj.AttachedObjects[i].ScaleOffset = oldScale[i];
-                                        fl = true;
+                                        reached = true;
                                     }
                                 }
-                                if (fl)
+                                if (reached)
                                 {
                                     state = 4;
                                     if (callFunc != null)
@@ -1153,12 +1153,12 @@ namespace GameEntities
                 float b = 15f;
                 float heightDir = 0f;
                 float moveIncrement = _moveSpeed * delta;
-                Vec2 tmp = _currentOffset.ToVec2() - mid;
+                Vec2 fromMid = _currentOffset.ToVec2() - mid;
                 // This is an ellipse test around mid (25, 20) with semi-axes 30 in X and 15 in Y.
                 // o < 1 means the crane is inside it, and inside the ellipse movement toward the
                 // centre climbs. Outside it, every move except Up descends. For example, offset
                 // (25, 20) gives o = 0; offset (55, 20) gives o = 1.
-                float o = (tmp.X * tmp.X) / (a * a) + (tmp.Y * tmp.Y) / (b * b);
+                float o = (fromMid.X * fromMid.X) / (a * a) + (fromMid.Y * fromMid.Y) / (b * b);
 
                 if (moveType == KranVertoletMove.Right)
                 {
@@ -1170,7 +1170,7 @@ namespace GameEntities
                         _currentOffset.X = 52f;
                     }
                     if (o < 1f)
-                        heightDir = tmp.X < 0f ? 1 : -1;
+                        heightDir = fromMid.X < 0f ? 1 : -1;
                     else
                         heightDir = -1f;
                 }
@@ -1182,7 +1182,7 @@ namespace GameEntities
                         _currentOffset.X = -6f;
                     }
                     if (o < 1f)
-                        heightDir = tmp.X < 0f ? -1 : 1;
+                        heightDir = fromMid.X < 0f ? -1 : 1;
                     else
                         heightDir = -1f;
                 }
@@ -1204,7 +1204,7 @@ namespace GameEntities
                         _currentOffset.Y = -18f;
                     }
                     if (o < 1f)
-                        heightDir = tmp.Y > 0f ? 1 : -1;
+                        heightDir = fromMid.Y > 0f ? 1 : -1;
                     else
                         heightDir = -1f;
                 }
