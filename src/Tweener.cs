@@ -275,8 +275,8 @@ namespace GameEntities
         public static float EaseOutBack(float t, float b, float d, float c)
         {
             // Overshoot amount; with 1.25 the curve passes the target slightly before settling.
-            float _s = 1.25f;
-            return c * ((t = t / d - 1) * t * ((_s + 1) * t + _s) + 1) + b;
+            float s = 1.25f;
+            return c * ((t = t / d - 1) * t * ((s + 1) * t + s) + 1) + b;
         }
 
         public static float Linear(float t, float b, float d, float c)
