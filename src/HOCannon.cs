@@ -23,8 +23,7 @@ namespace GameEntities
 
 			AddTimer();
 
-			Angles a = Rotation.ToAngles();
-			SetHorizontalValue( a.Yaw );
+			SetHorizontalValue( Rotation.ToAngles().Yaw );
 		}
 
 		public override float SetHorizontalValue( float a_value )

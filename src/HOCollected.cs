@@ -1104,9 +1104,7 @@ namespace GameEntities
                             Angles a = q.ToAngles();
                             // ByRotation puts the curve's yaw, pitch and roll angles directly into
                             // the X, Y and Z scale.
-                            Vec3 v = new Vec3(a.Yaw, a.Pitch, a.Roll);
-
-                            this.Scale = v;
+                            this.Scale = new Vec3(a.Yaw, a.Pitch, a.Roll);
                         }
                     }
                 }
@@ -1247,9 +1245,7 @@ namespace GameEntities
                         {
                             Quat q = mapCurve.CalculateCurveRotationByCoefficient(this.moveCoefficient);
                             Angles a = q.ToAngles();
-                            Vec3 v = new Vec3(a.Yaw, a.Pitch, a.Roll);
-
-                            this.Scale = v;
+                            this.Scale = new Vec3(a.Yaw, a.Pitch, a.Roll);
                         }
                     }
                 }
@@ -1347,8 +1343,7 @@ namespace GameEntities
                 {
                     flyDelta += TickDelta;
 
-                    Vec3 v = Vec3.Lerp(posFrom, posTo, (flyDelta - 0.25f) * 2);
-                    Position = v;
+                    Position = Vec3.Lerp(posFrom, posTo, (flyDelta - 0.25f) * 2);
                 }
                 else
                 {
@@ -1375,8 +1370,7 @@ namespace GameEntities
                             particlesCreated = true;
 
                             Bounds bounds = MapBounds;
-                            Vec3 v = bounds.GetSize();
-                            attachedParticle.ScaleOffset = v;
+                            attachedParticle.ScaleOffset = bounds.GetSize();
                         }
                     }
                 }
@@ -1394,8 +1388,7 @@ namespace GameEntities
 
                         // The scale grows toward 1.4. For example, at flyDelta 0.1 the blend
                         // factor is 0.4.
-                        Vec3 v = Vec3.Lerp(posFrom, new Vec3(1.4f, 1.4f, 1.4f), 4 * (flyDelta));
-                        Scale = v;
+                        Scale = Vec3.Lerp(posFrom, new Vec3(1.4f, 1.4f, 1.4f), 4 * (flyDelta));
                     }
                     else if (flyDelta < 0.55f)
                     {
@@ -1404,8 +1397,7 @@ namespace GameEntities
 
                         // The scale then shrinks from 1.4 to posTo over 0.4 s. The factor 2*delta
                         // reaches 0.8, not 1, before the last step sets the scale to zero.
-                        Vec3 v = Vec3.Lerp(new Vec3(1.4f, 1.4f, 1.4f), posTo, 2 * delta);
-                        Scale = v;
+                        Scale = Vec3.Lerp(new Vec3(1.4f, 1.4f, 1.4f), posTo, 2 * delta);
                     }
                     else
                     {
@@ -1428,8 +1420,7 @@ namespace GameEntities
                 {
                     flyDelta += TickDelta;
 
-                    Vec3 v = Vec3.Lerp(posFrom, posTo, 2 * (flyDelta));
-                    Scale = v;
+                    Scale = Vec3.Lerp(posFrom, posTo, 2 * (flyDelta));
                 }
                 else
                 {

@@ -580,8 +580,7 @@ namespace GameEntities
                     // Idle bobbing: Z swings ±1 around _currentHeight, with a period of about π
                     // seconds. Setting MoveInProgress resets the phase and re-bases the height.
                     _shakingCoeff += Entity.TickDelta * 2f;
-                    var aux = MathFunctions.Sin(_shakingCoeff);
-                    _currentOffset.Z = _currentHeight + aux;
+                    _currentOffset.Z = _currentHeight + MathFunctions.Sin(_shakingCoeff);
                     SetPositionOffset(_currentOffset);
 
                     UpdatePointer();

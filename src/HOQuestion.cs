@@ -75,9 +75,7 @@ namespace GameEntities
 				currScale.Z = origScale.Z + origScale.Z * 0.25f * t;
 				Scale = currScale;
 
-				Vec3 res = Vec3.Lerp(firstPos, secondPos, t);
-
-				Position = origPos + res;
+				Position = origPos + Vec3.Lerp(firstPos, secondPos, t);
 			}
 		}
 

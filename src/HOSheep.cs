@@ -190,9 +190,7 @@ namespace GameEntities
 				{
 					// Non-"straus" throws are tilted by -6 degrees before the aim rotation is
 					// applied.
-					Angles q = new Angles( 0.0f, 0.0f, -6.0f );
-					Quat qt = q.ToQuat();
-					direction = direction * qt * this.direction;
+					direction = direction * new Angles( 0.0f, 0.0f, -6.0f ).ToQuat() * this.direction;
 					// The impulse is scaled by 1000: force 5 gives a 5000-unit impulse along the
 					// direction.
 					sheepBody.AddForce( ForceType.LinearImpulse, 0.0f, direction * force * 1000.0f, new Vec3( 0.0f, 0.0f, 0.0f ) );
