@@ -8,7 +8,6 @@ using Engine.MapSystem;
 using Engine.SoundSystem;
 using Engine.PhysicsSystem;
 using Engine.UISystem;
-using Engine.MapSystem;
 using Engine.FileSystem;
 using Engine.Utils;
 
