@@ -31,7 +31,7 @@ namespace GameEntities
 			if( Parent.IsSetDeleted )
 				return;
 
-			var r = ( ResourceRegenerator )ResourceRegenerator.Get( ( MapObject )Parent, Type.Resource );
+			var r = ResourceRegenerator.Get( ( MapObject )Parent, Type.Resource );
 			if( r == null )
 				return;
 

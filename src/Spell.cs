@@ -220,7 +220,7 @@ namespace GameEntities
 
 				float resource = 0;
 				ResourceRegenerator resourceRegenerator;
-				resourceRegenerator = (ResourceRegenerator)ResourceRegenerator.Get( Speller, Type.Resource );
+				resourceRegenerator = ResourceRegenerator.Get( Speller, Type.Resource );
 				if( resourceRegenerator != null )
 					resource = resourceRegenerator.Resource;
 				logicIsPossible = resource >= Type.ResourceExpense;
@@ -298,7 +298,7 @@ namespace GameEntities
 			//resource consume	
 			{
 				ResourceRegenerator resourceRegenerator;
-				resourceRegenerator = (ResourceRegenerator)ResourceRegenerator.Get( Speller, Type.Resource );
+				resourceRegenerator = ResourceRegenerator.Get( Speller, Type.Resource );
 				if( resourceRegenerator != null )
 				{
 					resourceRegenerator.ProvideConsumer = delegate ()

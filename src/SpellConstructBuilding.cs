@@ -607,7 +607,7 @@ namespace GameEntities
 			{
 				CollectionEditorType.EntityTypeCollectionItem<PropertyIDType> item =
 					new CollectionEditorType.EntityTypeCollectionItem<PropertyIDType>();
-				item.EntityType = (PropertyIDType)Type.GridPropertyID;
+				item.EntityType = Type.GridPropertyID;
 				List<CollectionEditorType.EntityTypeCollectionItem<PropertyIDType>> items =
 					new List<CollectionEditorType.EntityTypeCollectionItem<PropertyIDType>>();
 				items.Add( item );

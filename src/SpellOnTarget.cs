@@ -91,7 +91,7 @@ namespace GameEntities
 			Vec3 position = mapObject.Position;
 			if( mapObject.Type is UnitWithBodyMovementType )
 			{
-				position.Z -= ( (UnitWithBodyMovementType.UnitBodyMovementModuleType)( (UnitWithBodyMovementType)mapObject.Type ).BodyMovementModuleProperties ).FloorHeight;
+				position.Z -= ( (UnitWithBodyMovementType)mapObject.Type ).BodyMovementModuleProperties.FloorHeight;
 			}
 			return DoSpellOnGround( position );
 		}

@@ -46,7 +46,7 @@ namespace GameEntities
 		{
 			// The limit is read from the caster's MagicianUnit type, so the caster must be a
 			// MagicianUnit.
-			if( Speller.SpawnedUnits.Count >= ( (MagicianUnit)Speller ).Type.NumberSpawnSlots )
+			if( Speller.SpawnedUnits.Count >= Speller.Type.NumberSpawnSlots )
 				return false;//too many spawned units
 			return true;
 		}
@@ -73,7 +73,7 @@ namespace GameEntities
 			//copy faction
 			FactionType faction = null;
 			if( Speller.Intellect != null )
-				faction = ( Speller.Intellect as Intellect ).Faction;
+				faction = Speller.Intellect.Faction;
 
 			//create spawning unit
 			Unit unit = null;
@@ -130,10 +130,10 @@ namespace GameEntities
 			}
 
 			if( CreateUnit != null )
-				CreateUnit( unit, Type.ResourceExpense, Type.Resource, (MagicianUnit)Speller );
+				CreateUnit( unit, Type.ResourceExpense, Type.Resource, Speller );
 
 			GlobalEventInvoker.InvokeCreateUnit( unit, Type.ResourceExpense, Type.Resource,
-				(MagicianUnit)Speller );
+				Speller );
 
 			return true;
 		}
@@ -244,7 +244,7 @@ namespace GameEntities
 				// Re-raises the global create event for an existing spell and unit, using the
 				// spell's current cost and resource.
 				GlobalEventInvoker.InvokeCreateUnit( unit, spell.Type.ResourceExpense, spell.Type.Resource,
-					(MagicianUnit)spell.Speller );
+					spell.Speller );
 			}
 		}
 	}

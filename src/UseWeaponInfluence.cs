@@ -92,7 +92,7 @@ namespace GameEntities
 
             //add weapon slot
             ArmedUnit.WeaponSlot slot = new ArmedUnit.WeaponSlot();
-            slot.EntityType = (WeaponType)Type.WeaponType;
+            slot.EntityType = Type.WeaponType;
             armedUnit.Weapons.Add( slot );
 
             armedUnit.TakeWeapon( Type.WeaponType );
