@@ -63,10 +63,10 @@ namespace GameEntities
 				return ( (Dynamic)resourceOwner ).Life;
 
 			case PropertyValue.LifeTime:
-				Dynamic dynamic2 = (Dynamic)resourceOwner;
+				Dynamic owner = (Dynamic)resourceOwner;
 				// Returns the lifetime still remaining: the type's total LifeTime minus the
 				// elapsed LifeTime.
-				return dynamic2.Type.LifeTime - dynamic2.LifeTime;
+				return owner.Type.LifeTime - owner.LifeTime;
 			}
 
 			return 0;

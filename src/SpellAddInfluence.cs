@@ -67,15 +67,15 @@ namespace GameEntities
 		protected override bool OnSpellEffect()
 		{
 
-			float spellAddFireInfluenceTime = Type.InfluenceTime;
-			InfluenceType GetrefluenceType = Type.InfluenceType;
+			float influenceTime = Type.InfluenceTime;
+			InfluenceType influenceType = Type.InfluenceType;
 
 			if( TargetObject is Dynamic parent )
 			{
-				RemoteAccessInvoker.InvokeAddInfluence( GetrefluenceType, parent, ref spellAddFireInfluenceTime, Speller );
-				if( spellAddFireInfluenceTime > 0 )
+				RemoteAccessInvoker.InvokeAddInfluence( influenceType, parent, ref influenceTime, Speller );
+				if( influenceTime > 0 )
 				{
-					Influence.Add( GetrefluenceType, parent, spellAddFireInfluenceTime, Speller );
+					Influence.Add( influenceType, parent, influenceTime, Speller );
 				}
 			}
 

@@ -101,19 +101,19 @@ namespace GameEntities
             {
                 GunType gunType = (GunType)Type.WeaponType;
 
-                GunType.GunMode gunMode = gunType.NormalMode;
+                GunType.GunMode normalMode = gunType.NormalMode;
                 // Capacity is raised to at least one shot's expense so the ammunition granted
                 // below fits and the weapon can fire at least once.
-                if( gunMode.BulletCapacity < gunMode.BulletExpense )
-                    gunMode.BulletCapacity = gunMode.BulletExpense;
+                if( normalMode.BulletCapacity < normalMode.BulletExpense )
+                    normalMode.BulletCapacity = normalMode.BulletExpense;
 
-                GunType.GunMode gunMode2 = gunType.AlternativeMode;
-                if( gunMode2.BulletCapacity < gunMode2.BulletExpense )
-                    gunMode2.BulletCapacity = gunMode2.BulletExpense;
+                GunType.GunMode alternativeMode = gunType.AlternativeMode;
+                if( alternativeMode.BulletCapacity < alternativeMode.BulletExpense )
+                    alternativeMode.BulletCapacity = alternativeMode.BulletExpense;
 
                 // Grants exactly one shot's worth of bullets for each mode.
-                armedUnit.TakeBullets( gunMode.BulletType, gunMode.BulletExpense );
-                armedUnit.TakeBullets( gunMode2.BulletType, gunMode2.BulletExpense );
+                armedUnit.TakeBullets( normalMode.BulletType, normalMode.BulletExpense );
+                armedUnit.TakeBullets( alternativeMode.BulletType, alternativeMode.BulletExpense );
             }
         }
 
