@@ -355,7 +355,7 @@ namespace GameEntities
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		void DoEventAnimationSoundEffect()
 		{
-			GlobalAccess2.ReflectCreation( this );
+			RemoteAccessInvoker.ReflectCreation( this );
 
 			//creation sound
 			if( !string.IsNullOrEmpty( Type.SoundCreation.Sound ) && VirtualFile.Exists( Type.SoundCreation.Sound ) )
@@ -510,7 +510,7 @@ namespace GameEntities
 			}
 		}
 
-		class GlobalAccess2 : RemoteAccess
+		class RemoteAccessInvoker : RemoteAccess
 		{
 			public static void ReflectCreation( Spell spell )
 			{
