@@ -220,7 +220,7 @@ namespace GameEntities
 
 				float resource = 0;
 				ResourceRegenerator resourceRegenerator;
-				resourceRegenerator = (ResourceRegenerator)ResourceRegenerator.Get( Speller, Type.Resource );
+				resourceRegenerator = ResourceRegenerator.Get( Speller, Type.Resource );
 				if( resourceRegenerator != null )
 					resource = resourceRegenerator.Resource;
 				logicIsPossible = resource >= Type.ResourceExpense;
@@ -298,7 +298,7 @@ namespace GameEntities
 			//resource consume	
 			{
 				ResourceRegenerator resourceRegenerator;
-				resourceRegenerator = (ResourceRegenerator)ResourceRegenerator.Get( Speller, Type.Resource );
+				resourceRegenerator = ResourceRegenerator.Get( Speller, Type.Resource );
 				if( resourceRegenerator != null )
 				{
 					resourceRegenerator.ProvideConsumer = delegate ()
@@ -355,7 +355,7 @@ namespace GameEntities
 		[MethodImpl( MethodImplOptions.NoInlining )]
 		void DoEventAnimationSoundEffect()
 		{
-			GlobalAccess2.ReflectCreation( this );
+			RemoteAccessInvoker.ReflectCreation( this );
 
 			//creation sound
 			if( !string.IsNullOrEmpty( Type.SoundCreation.Sound ) && VirtualFile.Exists( Type.SoundCreation.Sound ) )
@@ -510,7 +510,7 @@ namespace GameEntities
 			}
 		}
 
-		class GlobalAccess2 : RemoteAccess
+		class RemoteAccessInvoker : RemoteAccess
 		{
 			public static void ReflectCreation( Spell spell )
 			{
