@@ -92,7 +92,7 @@ namespace GameEntities
             tooltipFound = false;
 
             Position = new ScaleValue(ScaleType.Screen,
-                 AspectRatio.Correct(EngineApp.Instance.MousePosition, false) + new Vec2(-0.5f, -1.0f) * (this as EControl).GetScreenSize());
+                 AspectRatio.Correct(EngineApp.Instance.MousePosition, false) + new Vec2(-0.5f, -1.0f) * GetScreenSize());
         }
         
         protected override void OnTick(float delta)
@@ -160,7 +160,7 @@ namespace GameEntities
                         tooltipFound = false;
                         c_nextTooltip = null;
 
-                        TooltipActivate((EControl)ScreenControlManager.Instance, null, windowItem, tooltip);
+                        TooltipActivate(ScreenControlManager.Instance, null, windowItem, tooltip);
 
                         tooltipFound = true;
 
