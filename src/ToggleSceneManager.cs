@@ -395,7 +395,7 @@ namespace GameEntities
                 MapObject mapObject = null;
                 foreach (var o in _mapObjectsRest.Keys)
                 {
-                    if (string.Compare(((Entity)o).Name, name, true) == 0)
+                    if (string.Compare(o.Name, name, true) == 0)
                     {
                         mapObject = o;
                         break;
@@ -467,27 +467,23 @@ namespace GameEntities
             {
                 foreach (MapObject key in _mapObjects.Keys)
                 {
-                    MapObject obj = key;
-                    obj.Visible = yes;
+                    key.Visible = yes;
                 }
 
                 foreach (MapObject key in _mapObjectsRest.Keys)
                 {
-                    MapObject obj = key;
-                    obj.Visible = !yes;
+                    key.Visible = !yes;
                 }
             }
             else
             {
                 foreach (MapObject key in _mapObjects.Keys)
                 {
-                    MapObject obj = key;
                     _mapObjects[key].RestoreVisibility();
                 }
 
                 foreach (MapObject key in _mapObjectsRest.Keys)
                 {
-                    MapObject obj = key;
                     _mapObjectsRest[key].RestoreVisibility();
                 }
             }
