@@ -231,7 +231,7 @@ namespace GameEntities
 				float speed = Entity.TickDelta / Type.OpenTime;
 				// This is a snapshot taken before the step, so the opened message goes out only on
 				// the tick the door reaches an end stop.
-				bool openChanged = opened;
+				bool oldOpened = opened;
 
 				if( needOpen )
 				{
@@ -252,7 +252,7 @@ namespace GameEntities
 					}
 				}
 
-				if( openChanged != opened )
+				if( oldOpened != opened )
 				{
 					if( EntitySystemWorld.Instance.IsServer() && Type.NetworkType == EntityNetworkTypes.Synchronized )
 						Server_SendOpenedToClients( EntitySystemWorld.Instance.RemoteEntityWorlds );
