@@ -169,15 +169,15 @@ namespace GameEntities
 
 			//reading writen content in credits.txt
 			string file = VirtualFileSystem.ExecutableDirectoryPath + Path.DirectorySeparatorChar + "credits.txt";
-			FileInfo directory = new FileInfo( VirtualFileSystem.GetRealPathByVirtual( file ) );
+			FileInfo creditsFile = new FileInfo( VirtualFileSystem.GetRealPathByVirtual( file ) );
 			// The two fixed title lines are counted so the slide height and end position include
 			// them.
 			m_totalLines = 2; //Perm only!
 
 			//storing content inside a veryy large control made with very small text boxes :D
-			if( directory.Exists )
+			if( creditsFile.Exists )
 			{
-				TextReader reader = new StreamReader( directory.ToString() );
+				TextReader reader = new StreamReader( creditsFile.ToString() );
 				// Lines from the file start 100 pixels down the slide.
 				int ypos = 100;
 				string readedLine;
