@@ -312,7 +312,7 @@ namespace GameEntities
 			playerInventory.Clear();
 		}
 
-		public bool FindInventory(string p)
+		public bool FindInventory(string itemTypeName)
 		{
 			foreach (InventoryItem i in Inventory)
             {
@@ -320,7 +320,7 @@ namespace GameEntities
 				// slot is ever found.
 				if (i == null)
 					return false; // empty inventory
-				else if (i.ItemType.Name == p)
+				else if (i.ItemType.Name == itemTypeName)
 					return true; // found!
             }
 			return false;
